@@ -1,0 +1,7 @@
+namespace TeldaLin
+{
+    /// <summary>
+    /// Object is 0, so it is the default value.
+    /// </summary>
+    public enum EditLevel { Object, Element, View }
+}
