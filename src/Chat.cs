@@ -92,7 +92,7 @@ namespace TeldaLin
 
             // Scroll down if user is near the bottom of the Scrollbar
             if (scrollPosition < 0.1f)
-                scrollDownTimer.Start(0.5f, repeat: true);
+                scrollDownTimer.Start(0.5f, singleShot: true);
         }
         
         /// <summary>

@@ -2,9 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Multiplayer;
+using static TeldaLin.Multiplayer;
 using TMPro;
-using WebApi;
+using static TeldaLin.WebApi;
 using System.Threading.Tasks;
 
 namespace TeldaLin

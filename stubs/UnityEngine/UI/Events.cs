@@ -1,0 +1,48 @@
+// Stand-in for the Unity engine: UnityEngine.Events (UnityAction, UnityEvent, UnityEvent<T0>).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    [Serializable]
+    public class UnityEvent
+    {
+        private readonly List<UnityAction> listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call)
+        {
+            listeners.Add(call);
+        }
+
+        // Listeners added or removed during the call take effect on the next Invoke, as in Unity.
+        public void Invoke()
+        {
+            foreach (UnityAction call in listeners.ToArray())
+            {
+                call();
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent<T0>
+    {
+        private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call)
+        {
+            listeners.Add(call);
+        }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in listeners.ToArray())
+            {
+                call(arg0);
+            }
+        }
+    }
+}
