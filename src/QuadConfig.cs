@@ -35,8 +35,7 @@ namespace TeldaLin
             public float propAFactor;
             public float propTorqueFactor;
             public float propInertia;
-            // z is the static thrust in N at propMaxRpm; x and y are the losses that grow with
-            // the inflow speed (N per (m/s)^2 and N per m/s).
+            // z is the static thrust in N at propMaxRpm (the quad description shows it in grams).
             public Vector3 propThrustFactor;
             public float propHarmonic1Amp;
             public float propHarmonic2Amp;

@@ -203,6 +203,7 @@ namespace TeldaLin
                             Array.Copy(data, 0, tmp, 0, num);
                             receiveQueue.Enqueue(tmp);
                             packagesReceived++;
+                            connectionLost = false;
 
                             // Enqueue first, then trim: the queue holds at most maxQueueSize + 1
                             // entries only briefly.
@@ -232,8 +233,7 @@ namespace TeldaLin
                 {
                     Debug.Log(e);
 
-                    // Nothing in these threads sets this back to false, so once lost it stays
-                    // lost.
+                    // Lost until the next datagram is received or sent whole.
                     connectionLost = true;
                     Thread.Sleep(16);
                 }
@@ -267,6 +267,7 @@ namespace TeldaLin
                         } else
                         {
                             packagesSent++;
+                            connectionLost = false;
                         }
                         
                     }
