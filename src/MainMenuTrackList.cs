@@ -162,8 +162,8 @@ namespace TeldaLin
         }
 
         /// <summary>
-        /// In the editor this uses the scene name and the last picked path; online modes store the
-        /// track name and its server id.
+        /// In the editor this is the NEW row: the scene name and an empty path, so an empty track
+        /// opens; online modes store the track name and its server id.
         /// </summary>
         public void OnIdSelected(MainMenuTrackButton button)
         {
@@ -175,7 +175,7 @@ namespace TeldaLin
             if (MonoBehaviourSingleton<TrackLoader>.instance.sceneMode == SceneMode.Editor)
             {
                 MonoBehaviourSingleton<TrackLoader>.instance.SetTrackName(currentSceneName);
-                MonoBehaviourSingleton<TrackLoader>.instance.SetTrackPath(currentSelectedPath);
+                MonoBehaviourSingleton<TrackLoader>.instance.SetTrackPath("");
             }
 
             if (MonoBehaviourSingleton<TrackLoader>.instance.sceneMode == SceneMode.OnlineTimeRace ||

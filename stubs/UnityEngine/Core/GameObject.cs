@@ -82,14 +82,15 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false)
         {
             var list = new List<T>();
-            Collect(this, includeInactive, list);
+            Collect(this, includeInactive, true, list);
             return list.ToArray();
         }
-        static void Collect<T>(GameObject g, bool inactive, List<T> list)
+        // As in Unity, the object asked is searched even when inactive; below it, inactive objects are skipped.
+        static void Collect<T>(GameObject g, bool inactive, bool start, List<T> list)
         {
-            if (!inactive && !g.activeInHierarchy) return;
+            if (!inactive && !start && !g.activeSelf) return;
             list.AddRange(g.GetComponents<T>());
-            foreach (Transform c in g.transform.children) Collect(c.go, inactive, list);
+            foreach (Transform c in g.transform.children) Collect(c.go, inactive, false, list);
         }
         public T GetComponentInParent<T>()
         {
