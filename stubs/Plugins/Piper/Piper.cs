@@ -117,7 +117,7 @@ namespace Abuksigun.Piper
 
     public class PiperSpeaker
     {
-        // Room for this many seconds of speech; longer speech wraps round, as the plug-in's ring buffer does.
+        // Room for this many seconds of speech; longer speech wraps round to the start.
         const int clipSeconds = 30;
 
         private readonly PiperVoice voice;
@@ -148,18 +148,11 @@ namespace Abuksigun.Piper
             Write((await voice.Synthesize(text)).samples);
         }
 
+        // SetData wraps round past the clip's end, as Unity's does.
         private void Write(float[] samples)
         {
-            int offset = 0;
-            while (offset < samples.Length)
-            {
-                int count = Math.Min(samples.Length - offset, length - writePosition);
-                float[] part = new float[count];
-                Array.Copy(samples, offset, part, 0, count);
-                AudioClip.SetData(part, writePosition);
-                offset += count;
-                writePosition = (writePosition + count) % length;
-            }
+            AudioClip.SetData(samples, writePosition);
+            writePosition = (writePosition + samples.Length) % length;
         }
     }
 }
