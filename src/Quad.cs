@@ -797,7 +797,7 @@ namespace TeldaLin
                 rigidBody.angularVelocity = Vector3.Lerp(
 					new Vector3(bf.stateInput.angularVelocity.x, bf.stateInput.angularVelocity.y, bf.stateInput.angularVelocity.z),
 					rigidBody.angularVelocity,
-					linearContactInfluence
+					angularContactInfluence
 				);
             }
             else

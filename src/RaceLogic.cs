@@ -981,7 +981,7 @@ namespace TeldaLin
 
         /// <summary>
         /// Example: 75.25 s gives m=1, s=15, ms=250, spoken as "1 minutes 15.250 seconds"; ms is
-        /// not zero-padded, so 0.05 s reads as "0.50".
+        /// padded to three digits, so 0.05 s reads as "0.050".
         /// </summary>
         string TimeToTTSString(double timeInSec)
         {
@@ -991,11 +991,11 @@ namespace TeldaLin
             int ms = (int)(((secAbs - (int)secAbs)) * 1000);
             if (m == 0)
             {
-                return String.Format("{0:0}.{1:0} seconds", s, ms);
+                return String.Format("{0:0}.{1:000} seconds", s, ms);
             }
             else
             {
-                return String.Format("{0:0} minutes {1:0}.{2:0} seconds", m, s, ms);
+                return String.Format("{0:0} minutes {1:0}.{2:000} seconds", m, s, ms);
             }
         }
 

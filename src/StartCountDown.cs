@@ -12,9 +12,9 @@ namespace TeldaLin
 
         public void UpdateTime(double sec)
         {
-            // Adds 1 so the label shows 3, 2, 1 instead of 2, 1, 0; for example, 2.4 s remaining
-            // shows "03".
-            timeString = TimeToString(sec + 1);
+            // Of the 3.9 s countdown, the last 0.9 s show "GO" and the 0.1 added before shows
+            // 3, 2, 1 for a second each; for example, 2.4 s remaining shows "02".
+            timeString = sec > 0.9 ? TimeToString(sec + 0.1) : "GO";
             // Writes the text only when it changes, so TextMeshPro does not rebuild its mesh every
             // frame.
             if (timeString != startCountDownText.text)

@@ -296,7 +296,8 @@ namespace UnityEngine
             if (v is Array a)
             {
                 Type et = t.GetElementType();
-                if (et.IsPrimitive || et == typeof(string) || et.IsEnum) return v;
+                // Each clone gets its own array, as Unity's serializer gives it.
+                if (et.IsPrimitive || et == typeof(string) || et.IsEnum) return map[v] = a.Clone();
                 var na = Array.CreateInstance(et, a.Length);
                 map[v] = na;
                 for (int i = 0; i < a.Length; i++) na.SetValue(Remap(a.GetValue(i), map), i);
@@ -305,7 +306,7 @@ namespace UnityEngine
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
                 Type et = t.GetGenericArguments()[0];
-                if (et.IsPrimitive || et == typeof(string) || et.IsEnum) return v;
+                if (et.IsPrimitive || et == typeof(string) || et.IsEnum) return map[v] = Activator.CreateInstance(t, v);
                 var src = (IList)v;
                 var nl = (IList)Activator.CreateInstance(t, src.Count);
                 map[v] = nl;
