@@ -258,8 +258,8 @@ namespace TeldaLin {
         }
 
         public void OnDeleteSelection() {
-            // The selection is copied first because RemoveSelection changes selectionList during
-            // the loop.
+            // The selection is copied first and cleared only after the loop, so ClearSelection finds
+            // it full and raises OnSelectionChanged, which hides the handle.
             List<GameObject> deleteList = new List<GameObject>();
 
             foreach (GameObject go in selection.selectionList) {
@@ -268,7 +268,6 @@ namespace TeldaLin {
 
             foreach (GameObject go in deleteList) {
                
-		        MonoBehaviourSingleton<Selection>.instance.RemoveSelection(go);
                 MonoBehaviourSingleton<EditorScene>.instance.RemoveInstance(go);
             }
 
