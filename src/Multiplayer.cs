@@ -136,8 +136,9 @@ namespace TeldaLin
                 }
             };
 
-            await mWebsocket.Connect();
+            // Set before the attempt, so that a failed connect's OnError reaches Disconnect.
             connected = true;
+            await mWebsocket.Connect();
         }
 
         /// <summary>

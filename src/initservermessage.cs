@@ -33,9 +33,9 @@ namespace TeldaLin
 
 
                 status = reader.ReadByte();
-                // Only 0 and 1 pass; Multiplayer treats nonzero status as a DisconnectReason
-                // number, so 1 means ServerError.
-                if (status > 1)
+                // Only 0 to 3 pass; Multiplayer treats a nonzero status as a DisconnectReason
+                // number: 1 ServerError, 2 WrongPassword, 3 ServerFull.
+                if (status > (byte)Multiplayer.DisconnectReason.ServerFull)
                 {
                     Debug.Log("InitServerMessage: invalid status");
                     return valid;
