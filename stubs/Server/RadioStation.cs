@@ -9,12 +9,14 @@ static class RadioStation
 {
     const int MetaInt = 8000;
     const int BytesPerSecond = 16000;
+    // "Title - Artist": the game reads the stream with artistTitleOrderInverted (WebRadioPlayer), the reverse of the
+    // usual "Artist - Title".
     static readonly string[] titles =
     {
-        "The Propwash Trio - Gate Run",
-        "Low Battery - Sag",
-        "Mira Kestel - Over the Start Line",
-        "Nine Inch Props - Freestyle",
+        "Gate Run - The Propwash Trio",
+        "Sag - Low Battery",
+        "Over the Start Line - Mira Kestel",
+        "Freestyle - Nine Inch Props",
     };
     static readonly Stopwatch onAir = Stopwatch.StartNew();
 

@@ -13,15 +13,16 @@ namespace Abuksigun.Piper
         // The espeak-ng-data folder; when it is missing, espeak-ng's own data is used.
         private string espeakDataPath;
 
-        public static async Task<Piper> LoadPiper(string espeakPath)
+        // Loading is done when the call returns (the task is complete), so the caller's await goes on at once.
+        public static Task<Piper> LoadPiper(string espeakPath)
         {
             Piper piper = new Piper();
             piper.espeakDataPath = Directory.Exists(espeakPath) ? espeakPath : null;
-            await piper.Run("", "--version");
-            return piper;
+            piper.Run("", "--version");
+            return Task.FromResult(piper);
         }
 
-        internal async Task<byte[]> Run(string input, params string[] args)
+        internal byte[] Run(string input, params string[] args)
         {
             ProcessStartInfo info = new ProcessStartInfo("espeak-ng")
             {
@@ -42,13 +43,13 @@ namespace Abuksigun.Piper
             MemoryStream output = new MemoryStream();
             Task copy = process.StandardOutput.BaseStream.CopyToAsync(output);
             Task<string> error = process.StandardError.ReadToEndAsync();
-            await process.StandardInput.WriteAsync(input);
+            process.StandardInput.Write(input);
             process.StandardInput.Close();
-            await copy;
-            await process.WaitForExitAsync();
+            copy.Wait();
+            process.WaitForExit();
             if (process.ExitCode != 0)
             {
-                throw new InvalidOperationException("espeak-ng failed: " + await error);
+                throw new InvalidOperationException("espeak-ng failed: " + error.Result);
             }
             return output.ToArray();
         }
@@ -61,7 +62,7 @@ namespace Abuksigun.Piper
         private string espeakVoice;
         internal int sampleRate;
 
-        public static async Task<PiperVoice> LoadPiperVoice(Piper piper, string modelPath)
+        public static Task<PiperVoice> LoadPiperVoice(Piper piper, string modelPath)
         {
             PiperVoice voice = new PiperVoice();
             voice.piper = piper;
@@ -71,15 +72,15 @@ namespace Abuksigun.Piper
                 voice.espeakVoice = (string)JObject.Parse(File.ReadAllText(configPath)).SelectToken("espeak.voice");
             }
             // An empty text gives the header alone, and with it the voice's sample rate.
-            voice.sampleRate = (await voice.Synthesize(" ")).sampleRate;
-            return voice;
+            voice.sampleRate = voice.Synthesize(" ").sampleRate;
+            return Task.FromResult(voice);
         }
 
-        internal async Task<(float[] samples, int sampleRate)> Synthesize(string text)
+        internal (float[] samples, int sampleRate) Synthesize(string text)
         {
             byte[] wav = espeakVoice == null
-                ? await piper.Run(text, "--stdout", "--stdin")
-                : await piper.Run(text, "--stdout", "--stdin", "-v", espeakVoice);
+                ? piper.Run(text, "--stdout", "--stdin")
+                : piper.Run(text, "--stdout", "--stdin", "-v", espeakVoice);
             return ReadWav(wav);
         }
 
@@ -123,6 +124,7 @@ namespace Abuksigun.Piper
         private readonly PiperVoice voice;
         private readonly int length;
         private int writePosition = 0;
+        private Task speech = Task.CompletedTask;
 
         public AudioClip AudioClip { get; private set; }
 
@@ -134,18 +136,24 @@ namespace Abuksigun.Piper
         }
 
         // Replaces what the clip holds with the new speech.
-        public async Task Speak(string text)
+        public Task Speak(string text) => Queue(() =>
         {
-            float[] samples = (await voice.Synthesize(text)).samples;
+            float[] samples = voice.Synthesize(text).samples;
             AudioClip.SetData(new float[length], 0);
             writePosition = 0;
             Write(samples);
-        }
+        });
 
         // Adds the speech after what the clip already holds.
-        public async Task ContinueSpeach(string text)
+        public Task ContinueSpeach(string text) => Queue(() => Write(voice.Synthesize(text).samples));
+
+        // Speech is made in the background, one text after the other in the order asked.
+        private Task Queue(Action make)
         {
-            Write((await voice.Synthesize(text)).samples);
+            lock (this)
+            {
+                return speech = speech.ContinueWith(_ => make(), TaskScheduler.Default);
+            }
         }
 
         // SetData wraps round past the clip's end, as Unity's does.
