@@ -13,9 +13,13 @@ namespace Example
 {
     public static class Host
     {
+        // When set (the start command), "wait" lets the same real time pass, so the servers' answers come in.
+        public static bool realTime;
+
         // Does one action, then runs a frame; returns what the action prints (the screen for "screen").
         public static string Do(string line)
         {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(Player.mainThreadContext);
             string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0)
                 return "";
@@ -27,7 +31,11 @@ namespace Example
                 case "screen":
                     return Screen();
                 case "wait":
-                    Player.Run(Number(rest));
+                    if (realTime)
+                        for (var end = DateTime.UtcNow.AddSeconds(Number(rest)); DateTime.UtcNow < end; System.Threading.Thread.Sleep((int)(Player.frameTime * 1000)))
+                            Player.Frame();
+                    else
+                        Player.Run(Number(rest));
                     return "";
                 case "quit":
                     Application.Quit();

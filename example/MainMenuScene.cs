@@ -1,9 +1,6 @@
 // Host program: the "MainMenu" scene, with only the objects, fields and button wiring the menu scripts use.
 using TeldaLin;
 using UnityEngine;
-using UnityEngine.Audio;
-using UnityEngine.Rendering;
-using UnityEngine.Rendering.Universal;
 
 namespace Example
 {
@@ -22,6 +19,8 @@ namespace Example
             Kit.Button(main, "Exit", "Exit", menu.OnExit);
             var version = Kit.Text(main, "Version");
             version.gameObject.AddComponent<VersionText>().text = version;
+            OnlineMenu.Build(menu);
+            SettingsMenu.Build(main);
 
             menu.localSubMenu = Kit.Panel("LocalMenu");
             Kit.Button(menu.localSubMenu, "TimeRace", "Time race", menu.OnLocalTimeAttack);
@@ -79,15 +78,8 @@ namespace Example
         static void Services()
         {
             var settings = new GameObject("Configuration");
-            var configuration = settings.AddComponent<Configuration>();
+            var configuration = SettingsMenu.Services(settings);
             configuration.quadConfigLoader = settings.AddComponent<QuadConfigLoader>();
-            configuration.masterMixer = new AudioMixer();
-            configuration.webRadio = new GameObject("WebRadio").AddComponent<WebRadioPlayer>();
-            configuration.renderingPipelineLow = UniversalRenderPipelineAsset.Create();
-            configuration.renderingPipelineMedium = UniversalRenderPipelineAsset.Create();
-            configuration.renderingPipelineHigh = UniversalRenderPipelineAsset.Create();
-            configuration.volumeProfile = ScriptableObject.CreateInstance<VolumeProfile>();
-            configuration.volumeProfile.Add<MotionBlur>();
 
             var loader = new GameObject("TrackLoader").AddComponent<TrackLoader>();
             loader.loadingScreen = Kit.Panel("LoadingScreen");

@@ -15,6 +15,7 @@ namespace Example
             if (string.IsNullOrEmpty(data))
                 data = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TeldaLin");
             Boot(data);
+            Host.realTime = true;
             string line;
             while (!Player.hasQuit && (line = Console.ReadLine()) != null)
             {
@@ -39,10 +40,10 @@ namespace Example
             Application.persistentDataPath = dataFolder;
             Application.dataPath = Environment.GetEnvironmentVariable("TELDALIN_ASSETS")
                 ?? typeof(Program).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "Assets").Value;
-            // First run: the web radio stays off (the game's default station is on the internet).
+            // First run: the web radio plays the server stand-in's station (the game's default station is on the internet).
             string config = System.IO.Path.Combine(dataFolder, "config.json");
             if (!File.Exists(config))
-                File.WriteAllText(config, "{\"audio\":{\"WebRadioUrl\":\"\"}}");
+                File.WriteAllText(config, "{\"audio\":{\"WebRadioUrl\":\"https://radio.example/radio\"}}");
 
             EmptyLevelScene.AddPrefabs();
             Player.AddScene("MainMenu", MainMenuScene.Build);

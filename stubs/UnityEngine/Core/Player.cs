@@ -22,6 +22,8 @@ namespace UnityEngine
         static (string name, AsyncOperation op)? pendingLoad;
         static readonly List<string> sceneNames = new List<string> { null };
         static readonly FrameContext context = new FrameContext();
+        // The main thread's context: the host acts on the game under it, as Unity's input runs inside the frame loop.
+        public static SynchronizationContext mainThreadContext => context;
         static string firstScene;
         static int loading;
         static bool started;
@@ -64,6 +66,7 @@ namespace UnityEngine
         public static void Frame()
         {
             if (!started) throw new InvalidOperationException("Player.Start first");
+            SynchronizationContext.SetSynchronizationContext(context);
             Time.frameCount++;
             Time.unscaledDeltaTime = frameTime;
             Time.deltaTime = frameTime * Time.timeScale;
@@ -100,6 +103,7 @@ namespace UnityEngine
         // Forgets every object, scene, asset and resource, and the time: a fresh player.
         public static void Reset()
         {
+            if (started) Each("OnApplicationQuit");
             loading++;
             foreach (GameObject g in Roots().ToList()) DestroyNow(g);
             objects = new List<GameObject>();
@@ -187,7 +191,8 @@ namespace UnityEngine
                 foreach (MonoBehaviour mb in q)
                 {
                     mb.startQueued = false;
-                    if (mb.destroyed || mb.started || !mb.isActiveAndEnabled) continue;
+                    // An object destroyed before its first frame (e.g. in Awake) never starts.
+                    if (mb.destroyed || mb.started || !mb.isActiveAndEnabled || DestroyDue(mb)) continue;
                     mb.started = true;
                     mb.Message("Start");
                 }
@@ -261,6 +266,14 @@ namespace UnityEngine
         }
 
         internal static void ScheduleDestroy(Object obj) => destroyQueue.Add(obj);
+
+        static bool DestroyDue(MonoBehaviour mb)
+        {
+            if (destroyQueue.Contains(mb)) return true;
+            for (Transform t = mb.transform; t != null; t = t.parentT)
+                if (destroyQueue.Contains(t.gameObject)) return true;
+            return false;
+        }
 
         static void EndOfFrame()
         {
