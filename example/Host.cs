@@ -1,4 +1,4 @@
-// Host program: the user's actions on the running game (click, type, toggle, slide, choose, press, release, wait, screen, quit).
+// Host program: the user's actions on the running game (click, type, toggle, slide, choose, press, release, drag, wait, screen, quit).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -69,6 +69,9 @@ namespace Example
                 case "release":
                     InputSystem.Set(args[0], 0f);
                     break;
+                case "drag":
+                    Drag(Find(args[0]), Find(value));
+                    break;
                 default:
                     throw new ArgumentException("Unknown action: " + words[0]);
             }
@@ -118,6 +121,31 @@ namespace Example
             if (t == null || !t.gameObject.activeInHierarchy)
                 throw new ArgumentException("Nothing visible at " + path);
             return t.gameObject;
+        }
+
+        // The event system's pointer: it enters PATH and presses, moves over what lies between (the rows of one list)
+        // onto TOPATH and lets go.
+        static void Drag(GameObject from, GameObject to)
+        {
+            var pointer = new PointerEventData(EventSystem.current);
+            Enter(from, pointer);
+            Player.Frame();
+            var drag = from.GetComponentInParent<IBeginDragHandler>();
+            drag?.OnBeginDrag(pointer);
+            Transform row = (drag as Component)?.transform, target = to.GetComponentInParent<IPointerEnterHandler>() is Component c ? c.transform : to.transform;
+            if (row != null && target.parent == row.parent)
+                for (int i = row.GetSiblingIndex(), end = target.GetSiblingIndex(); i != end;)
+                    Enter(row.parent.GetChild(i += Math.Sign(end - i)).gameObject, pointer);
+            else
+                Enter(to, pointer);
+            (drag as IEndDragHandler)?.OnEndDrag(pointer);
+        }
+
+        static void Enter(GameObject go, PointerEventData pointer)
+        {
+            for (Transform t = go.transform; t != null; t = t.parent)
+                foreach (IPointerEnterHandler handler in t.GetComponents<IPointerEnterHandler>())
+                    handler.OnPointerEnter(pointer);
         }
 
         static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);

@@ -6,7 +6,6 @@ using System.Linq;
 using Example;
 using TeldaLin;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using Xunit;
 
 namespace Tests
@@ -233,25 +232,12 @@ namespace Tests
         {
             OpenEditor();
             GameObject a = Place(1, -3), b = Place(1, 0), c = Place(1, 3);
-            DragRow(0, 2);
+            Do("drag Editor/Gates/Content/0/Handle Editor/Gates/Content/2");
             Assert.Equal(new[] { 2, 0, 1 }, new[] { a, b, c }.Select(g => g.GetComponent<TrackGate>().data.gateId));
             Assert.Equal(TrackStatus.MissingStart, EditorScene.instance.VerifyTrack());
             Do("click Editor/Tabs/Gates");
             Assert.Equal(new[] { b, c, a }, GateList.instance.scrollContent.transform.Cast<Transform>().Select(r => r.GetComponent<GateButton>().gate));
             Assert.Empty(errors);
-        }
-
-        // The pointer enters the row's drag handle, the drag begins and passes over the rows down to the other one.
-        void DragRow(int from, int to)
-        {
-            var pointer = new PointerEventData(EventSystem.current);
-            Transform content = GateList.instance.scrollContent.transform, row = content.GetChild(from);
-            row.GetComponent<GateButton>().dragHandle.OnPointerEnter(pointer);
-            Do("wait 0.1");
-            row.GetComponent<DragOrderObject>().OnBeginDrag(pointer);
-            for (int i = from + 1; i <= to; i++)
-                content.GetChild(i).GetComponent<DragOrderObject>().OnPointerEnter(pointer);
-            row.GetComponent<DragOrderObject>().OnEndDrag(pointer);
         }
 
         void Save(string name) => Do("click Editor/Menu/Save", $"type Editor/SaveDialog/Name {name}", "click Editor/SaveDialog/Save");
