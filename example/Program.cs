@@ -15,6 +15,10 @@ namespace Example
             if (string.IsNullOrEmpty(data))
                 data = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TeldaLin");
             Boot(data);
+            // A USB radio plugged in: TELDALIN_RADIO names its layout (EdgeTX or FreedomeTX); its controls are <EdgeTX>/axis1 ...
+            string radio = Environment.GetEnvironmentVariable("TELDALIN_RADIO");
+            if (!string.IsNullOrEmpty(radio))
+                UnityEngine.InputSystem.InputSystem.AddDevice(radio);
             Host.realTime = true;
             string line;
             while (!Player.hasQuit && (line = Console.ReadLine()) != null)

@@ -7,7 +7,8 @@ namespace TeldaLin
 {
     /// <summary>
     /// values: 0 roll, 1 pitch, 2 throttle, 3 yaw (-1..1), 4..7 aux switches (4 arm, 5 beeper), 8 reset,
-    /// 9/10 camera angle down/up, 11/12 FOV down/up. They keep their last reading while disabled.
+    /// 9/10 camera angle down/up, 11/12 FOV down/up. They keep their last reading while disabled (the quad reads
+    /// them); GetValue reads the channel live, so the controls panel shows the input while flight input is off.
     /// </summary>
     public class CustomInputInstance : MonoBehaviour
     {
@@ -21,14 +22,10 @@ namespace TeldaLin
         {
             input = new Input();
             flipped = new bool[input.Flight.actions.Count];
-        }
-
-        void OnEnable()
-        {
             input.Flight.Enable();
         }
 
-        void OnDisable()
+        void OnDestroy()
         {
             input.Flight.Disable();
         }
@@ -37,14 +34,14 @@ namespace TeldaLin
         {
             for (int i = 0; i < values.Length && i < input.Flight.actions.Count; i++)
             {
-                float v = input.Flight.actions[i].ReadValue<float>();
-                values[i] = flipped[i] ? -v : v;
+                values[i] = GetValue(i);
             }
         }
 
         public float GetValue(int index)
         {
-            return values[index];
+            float v = input.Flight.actions[index].ReadValue<float>();
+            return flipped[index] ? -v : v;
         }
 
         /// <summary>
@@ -55,10 +52,7 @@ namespace TeldaLin
             if (rebinding != null)
             {
                 rebinding.Dispose();
-                if (enabled)
-                {
-                    input.Flight.Enable();
-                }
+                input.Flight.Enable();
             }
             InputAction action = input.Flight.actions[channel];
             action.Disable();
@@ -75,10 +69,7 @@ namespace TeldaLin
         {
             rebinding.Dispose();
             rebinding = null;
-            if (enabled)
-            {
-                action.Enable();
-            }
+            action.Enable();
             then?.Invoke();
         }
 
