@@ -12,24 +12,21 @@ namespace Tests
 {
     // The race's pause menu as the host builds it: the controls panel (rebind, cancel, reset, flip, the bars), flight input
     // off while the menu is open, a radio added through its layout, and the settings panels.
-    public class ControlsTests : IDisposable
+    public class ControlsTests : GameTest
     {
-        readonly string data = Path.Combine(Path.GetTempPath(), "teldalin-" + Guid.NewGuid().ToString("N"));
         const string Roll = "Race/PauseMenu/ControlsPanel/Roll/";
 
         public ControlsTests()
         {
             Release();
-            Program.Boot(data);
             Do("click MainMenu/Local", "click LocalMenu/TimeRace", "click Quads/List/Content/0", "click Quads/OK",
                 "click Scenes/List/Content/0", "click Scenes/OK", "click Tracks/List/Content/0", "click Tracks/OK", "wait 1");
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            Player.Reset();
+            base.Dispose();
             Release();
-            Directory.Delete(data, true);
         }
 
         static void Release()

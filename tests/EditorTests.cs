@@ -11,35 +11,23 @@ using Xunit;
 namespace Tests
 {
     // The track editor as the host builds it, driven by the user's mouse, keys and clicks.
-    public class EditorTests : IDisposable
+    public class EditorTests : GameTest
     {
-        readonly string data = Path.Combine(Path.GetTempPath(), "teldalin-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> errors = new List<string>();
         readonly List<string> pressed = new List<string>();
 
         public EditorTests()
         {
-            Application.logMessageReceived += Log;
             // A fresh process: the handle's snap steps are static.
             SelectionHandle.positionSnapValue = 0.1f;
             SelectionHandle.rotationSnapValue = 1f;
             SelectionHandle.scaleSnapValue = 0.1f;
-            Program.Boot(data);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             foreach (string control in pressed.Append("<Mouse>/position"))
                 Host.Do("release " + control);
-            Player.Reset();
-            Application.logMessageReceived -= Log;
-            Directory.Delete(data, true);
-        }
-
-        void Log(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception || type == LogType.Error)
-                errors.Add(text + "\n" + stack);
+            base.Dispose();
         }
 
         void Do(params string[] actions)

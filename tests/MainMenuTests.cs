@@ -9,29 +9,8 @@ using Xunit;
 namespace Tests
 {
     // The main menu as the host builds it, driven by the user's typed actions.
-    public class MainMenuTests : IDisposable
+    public class MainMenuTests : GameTest
     {
-        readonly string data = Path.Combine(Path.GetTempPath(), "teldalin-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> errors = new List<string>();
-
-        public MainMenuTests()
-        {
-            Application.logMessageReceived += Log;
-            Program.Boot(data);
-        }
-
-        public void Dispose()
-        {
-            Player.Reset();
-            Application.logMessageReceived -= Log;
-            Directory.Delete(data, true);
-        }
-
-        void Log(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception || type == LogType.Error)
-                errors.Add(text + "\n" + stack);
-        }
 
         static List<string> Screen(params string[] actions)
         {

@@ -15,29 +15,11 @@ namespace Tests
 {
     // The main menu's online parts as the host builds them, against the server stand-in on loopback;
     // then WebApi's failure paths.
-    public class OnlineTests : IDisposable
+    public class OnlineTests : GameTest
     {
-        readonly string data = Path.Combine(Path.GetTempPath(), "teldalin-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> errors = new List<string>();
 
-        public OnlineTests()
+        public OnlineTests() : base(server: true)
         {
-            TestServer.Start();
-            Application.logMessageReceived += Log;
-            Program.Boot(data);
-        }
-
-        public void Dispose()
-        {
-            Player.Reset();
-            Application.logMessageReceived -= Log;
-            Directory.Delete(data, true);
-        }
-
-        void Log(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception || type == LogType.Error)
-                errors.Add(text + "\n" + stack);
         }
 
         static string Screen(params string[] actions)

@@ -17,39 +17,27 @@ namespace Tests
     // The local time race as the host builds it, on the track tests/Data/Race.track (a start, gates 0 to 2
     // around a square, a repair gate on the way back), driven by the user's typed actions. The quad is
     // placed through a gate where a test says so: that is what the physics would do.
-    public class RaceTests : IDisposable
+    public class RaceTests : GameTest
     {
-        readonly string data = Path.Combine(Path.GetTempPath(), "teldalin-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> errors = new List<string>();
 
         public RaceTests()
         {
             Release();
-            Application.logMessageReceived += Log;
-            Program.Boot(data);
             string levels = Path.Combine(data, "levels", "EmptyLevel");
             Directory.CreateDirectory(levels);
             File.Copy(TrackFile(), Path.Combine(levels, "Race.track"));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
-            Player.Reset();
+            base.Dispose();
             Release();
-            Application.logMessageReceived -= Log;
-            Directory.Delete(data, true);
         }
 
         static void Release()
         {
             InputSystem.Set("<Keyboard>", 0f);
             InputSystem.Set("<Gamepad>", 0f);
-        }
-
-        void Log(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception || type == LogType.Error)
-                errors.Add(text + "\n" + stack);
         }
 
         static string TrackFile([CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Race.track");

@@ -18,29 +18,11 @@ namespace Tests
 {
     // The settings, the web radio and speech in the main menu as the host builds it; then the rules they rest on:
     // the level-to-decibel curve and the radio's reading of the stream's metadata.
-    public class SettingsTests : IDisposable
+    public class SettingsTests : GameTest
     {
-        readonly string data = Path.Combine(Path.GetTempPath(), "teldalin-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> errors = new List<string>();
 
-        public SettingsTests()
+        public SettingsTests() : base(server: true)
         {
-            TestServer.Start();
-            Application.logMessageReceived += Log;
-            Program.Boot(data);
-        }
-
-        public void Dispose()
-        {
-            Player.Reset();
-            Application.logMessageReceived -= Log;
-            Directory.Delete(data, true);
-        }
-
-        void Log(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception || type == LogType.Error)
-                errors.Add(text + "\n" + stack);
         }
 
         static List<string> Screen(params string[] actions)

@@ -1,0 +1,37 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Example;
+using UnityEngine;
+
+namespace Tests
+{
+    // A game booted as the host program boots it, on a fresh data folder (with the server stand-in when asked);
+    // what the game logs as an error is collected.
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly string data = Path.Combine(Path.GetTempPath(), "teldalin-" + Guid.NewGuid().ToString("N"));
+        protected readonly List<string> errors = new List<string>();
+
+        protected GameTest(bool server = false)
+        {
+            if (server)
+                TestServer.Start();
+            Application.logMessageReceived += Log;
+            Program.Boot(data);
+        }
+
+        public virtual void Dispose()
+        {
+            Player.Reset();
+            Application.logMessageReceived -= Log;
+            Directory.Delete(data, true);
+        }
+
+        void Log(string text, string stack, LogType type)
+        {
+            if (type == LogType.Exception || type == LogType.Error)
+                errors.Add(text + "\n" + stack);
+        }
+    }
+}
