@@ -31,11 +31,20 @@ namespace Example
                 case "screen":
                     return Screen();
                 case "wait":
-                    if (realTime)
-                        for (var end = DateTime.UtcNow.AddSeconds(Number(rest)); DateTime.UtcNow < end; System.Threading.Thread.Sleep((int)(Player.frameTime * 1000)))
-                            Player.Frame();
-                    else
+                    if (!realTime)
+                    {
                         Player.Run(Number(rest));
+                        return "";
+                    }
+                    // The same frames as Player.Run, each once its real time has come.
+                    DateTime begin = DateTime.UtcNow;
+                    for (int n = 1; (n - 1) * Player.frameTime < Number(rest) - 1e-6; n++)
+                    {
+                        Player.Frame();
+                        TimeSpan due = begin.AddSeconds(n * Player.frameTime) - DateTime.UtcNow;
+                        if (due > TimeSpan.Zero)
+                            System.Threading.Thread.Sleep(due);
+                    }
                     return "";
                 case "quit":
                     Application.Quit();
