@@ -17,6 +17,7 @@ namespace Example
             login.changeLogPanel = ChangeLog();
             login.inputEmail = Kit.Input(panel, "Email", "E-mail", login.OnEmailChanged);
             login.inputPassword = Kit.Input(panel, "Password", "Password", login.OnPasswordChanged);
+            login.inputPassword.contentType = TMPro.TMP_InputField.ContentType.Password;
             login.loadingSpinner = Kit.Text(panel, "Loading", "Logging in...", false).gameObject;
             login.textError = Kit.Text(panel, "Error");
             Kit.Button(panel, "OK", "Log in", login.Login);

@@ -9,7 +9,7 @@ namespace Tests
     {
         // email:password:nickname
         public static readonly string[] Users = { "host@example.com:host-pw:Host", "guest@example.com:guest-pw:Guest" };
-        static readonly Lazy<ServerApp> app = new Lazy<ServerApp>(() => ServerApp.Start(443, "/tmp/teldalin-server.pem", Users));
+        static readonly Lazy<ServerApp> app = new Lazy<ServerApp>(() => ServerApp.Start(443, "/tmp/teldalin-test-server.pem", Users));
 
         // Call before the test's first TLS call.
         public static void Start() => _ = app.Value;

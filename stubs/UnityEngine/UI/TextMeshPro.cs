@@ -148,8 +148,11 @@ namespace TMPro
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
 
-        // The label that shows the text.
+        public enum ContentType { Standard, Password }
+
+        // The label that shows the text (masked for a password).
         public TMP_Text textComponent;
+        public ContentType contentType;
 
         private string m_Text = "";
 
@@ -173,7 +176,7 @@ namespace TMPro
             m_Text = value ?? "";
             if (textComponent != null)
             {
-                textComponent.text = m_Text;
+                textComponent.text = contentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
             }
             if (sendCallback)
             {
