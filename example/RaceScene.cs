@@ -71,6 +71,7 @@ namespace Example
             logic.ghostQuad1 = GhostQuad(race);
             Menu(race, menuCamera, osd, overlay, logic);
             PauseMenu.Build(race.GetComponentInChildren<RaceMenuController>(true), input);
+            MultiplayerRace.Build(logic);
         }
 
         static GameObject Canvas(GameObject parent, string name, bool active = true)
