@@ -149,7 +149,14 @@ namespace NativeWebSocket
         {
             if (State == WebSocketState.Open)
             {
-                await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", cancel.Token);
+                try
+                {
+                    await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", cancel.Token);
+                }
+                catch (OperationCanceledException)
+                {
+                    // The connection ended while closing: it is closed.
+                }
             }
         }
     }
