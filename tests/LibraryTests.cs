@@ -94,6 +94,8 @@ namespace Tests
             }
             finally
             {
+                // The store writes its file once more when it goes: before its folder does.
+                Player.Reset();
                 Directory.Delete(Application.persistentDataPath, true);
                 Application.persistentDataPath = dataPath;
             }
