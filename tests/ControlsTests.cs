@@ -18,21 +18,8 @@ namespace Tests
 
         public ControlsTests()
         {
-            Release();
             Do("click MainMenu/Local", "click LocalMenu/TimeRace", "click Quads/List/Content/0", "click Quads/OK",
                 "click Scenes/List/Content/0", "click Scenes/OK", "click Tracks/List/Content/0", "click Tracks/OK", "wait 1");
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            Release();
-        }
-
-        static void Release()
-        {
-            InputSystem.Set("<Keyboard>", 0f);
-            InputSystem.Set("<Gamepad>", 0f);
         }
 
         static List<string> Do(params string[] actions)

@@ -2,12 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Example;
+using UnityEngine.InputSystem;
 using UnityEngine;
 
 namespace Tests
 {
     // A game booted as the host program boots it, on a fresh data folder (with the server stand-in when asked);
-    // what the game logs as an error is collected.
+    // what the game logs as an error is collected. The keyboard and gamepad are the process's: each game starts and
+    // ends with them let go.
     public abstract class GameTest : IDisposable
     {
         protected readonly string data = Path.Combine(Path.GetTempPath(), "teldalin-" + Guid.NewGuid().ToString("N"));
@@ -17,6 +19,7 @@ namespace Tests
         {
             if (server)
                 TestServer.Start();
+            Release();
             Application.logMessageReceived += Log;
             Program.Boot(data);
         }
@@ -26,6 +29,13 @@ namespace Tests
             Player.Reset();
             Application.logMessageReceived -= Log;
             Directory.Delete(data, true);
+            Release();
+        }
+
+        static void Release()
+        {
+            InputSystem.Set("<Keyboard>", 0f);
+            InputSystem.Set("<Gamepad>", 0f);
         }
 
         void Log(string text, string stack, LogType type)

@@ -15,32 +15,14 @@ namespace Tests
     // The online time race, its leaderboard and the editor's online tracks as the host builds them, against the
     // server stand-in on loopback. Host races on tracks that Guest uploads (tests/Data/Shuttle.track: out through
     // gate 0 and back through gate 1, at the same place); the quad is placed through the gates, as the physics would fly it.
-    public class OnlineRaceTests : IDisposable
+    public class OnlineRaceTests : GameTest
     {
-        readonly string data = Path.Combine(Path.GetTempPath(), "teldalin-" + Guid.NewGuid().ToString("N"));
-        readonly List<string> errors = new List<string>();
         readonly string guest, host;
 
-        public OnlineRaceTests()
+        public OnlineRaceTests() : base(server: true)
         {
-            TestServer.Start();
-            Application.logMessageReceived += Log;
-            Program.Boot(data);
             guest = WebApi.LoginAsync("guest@example.com", "guest-pw").GetAwaiter().GetResult().token;
             host = WebApi.LoginAsync("host@example.com", "host-pw").GetAwaiter().GetResult().token;
-        }
-
-        public void Dispose()
-        {
-            Player.Reset();
-            Application.logMessageReceived -= Log;
-            Directory.Delete(data, true);
-        }
-
-        void Log(string text, string stack, LogType type)
-        {
-            if (type == LogType.Exception || type == LogType.Error)
-                errors.Add(text + "\n" + stack);
         }
 
         static string Screen(params string[] actions)

@@ -9,7 +9,6 @@ using Example;
 using Newtonsoft.Json.Linq;
 using TeldaLin;
 using UnityEngine;
-using UnityEngine.InputSystem;
 using Xunit;
 
 namespace Tests
@@ -22,22 +21,9 @@ namespace Tests
 
         public RaceTests()
         {
-            Release();
             string levels = Path.Combine(data, "levels", "EmptyLevel");
             Directory.CreateDirectory(levels);
             File.Copy(TrackFile(), Path.Combine(levels, "Race.track"));
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            Release();
-        }
-
-        static void Release()
-        {
-            InputSystem.Set("<Keyboard>", 0f);
-            InputSystem.Set("<Gamepad>", 0f);
         }
 
         static string TrackFile([CallerFilePath] string source = "") => Path.Combine(Path.GetDirectoryName(source), "Data", "Race.track");
