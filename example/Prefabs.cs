@@ -79,8 +79,10 @@ namespace Example
         static GameObject Start()
         {
             GameObject start = Element("Start", "start");
-            // The quad rests on the ground right below (within a tenth of its ground-effect distance).
-            start.AddComponent<TrackStart>().startPosition = Child(start, "StartPosition", new Vector3(0, 0.01f, 0));
+            // A flat pad, 1 m square and 2 cm thick, its top level with the ground; the quad rests on it on its props' spheres.
+            BoxCollider pad = start.AddComponent<BoxCollider>();
+            (pad.center, pad.size) = (new Vector3(0, -0.01f, 0), new Vector3(1, 0.02f, 1));
+            start.AddComponent<TrackStart>().startPosition = Child(start, "StartPosition", new Vector3(0, 0.05f, 0));
             return start;
         }
 
@@ -115,15 +117,15 @@ namespace Example
             return go;
         }
 
-        // The opening a quad flies through, 3 m wide and 2 m high around the element's origin, forward
-        // along its z; a placeholder's MeshCollider is the box of its scale.
+        // The opening a quad flies through (a trigger), 3 m wide and 2 m high around the element's origin,
+        // forward along its z; a placeholder's MeshCollider is the box of its scale.
         static GameObject Opening(GameObject element)
         {
             GameObject o = Child(element, "Opening");
             o.transform.localScale = new Vector3(3, 2, 0.1f);
             o.AddComponent<MeshFilter>();
             o.AddComponent<MeshRenderer>();
-            o.AddComponent<MeshCollider>();
+            o.AddComponent<MeshCollider>().isTrigger = true;
             o.layer = IgnoreRaycast;
             return o;
         }

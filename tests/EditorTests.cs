@@ -144,7 +144,7 @@ namespace Tests
         public void ClickAndBoxSelectWithShiftAndCtrlAdding()
         {
             OpenEditor();
-            GameObject a = Place(1, -3), b = Place(1, 0), c = Place(1, 3);
+            GameObject a = Place(0, -3), b = Place(1, 0), c = Place(1, 3);
             Click(a.transform.position);
             Assert.Equal(new[] { a }, Selection.instance.selectionList);
             Click(c.transform.position, "<Keyboard>/leftShift");

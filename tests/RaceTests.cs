@@ -59,7 +59,7 @@ namespace Tests
         }
 
         // Back on the start (flown there, as far as the race can tell), for a new start.
-        static void Home() => Quad.rigidBody.position = new Vector3(0, 0.01f, 0);
+        static void Home() => Quad.rigidBody.position = new Vector3(0, 0.05f, 0);
 
         static void Lap(float gap)
         {
@@ -185,10 +185,10 @@ namespace Tests
         {
             OpenRace();
             Go();
-            Quad.rigidBody.position = new Vector3(3, 0.01f, 4);
+            Quad.rigidBody.position = new Vector3(3, 0.5f, 4);
             Quad.rigidBody.rotation = Quaternion.Euler(30, 40, 0);
             Do("press <Keyboard>/backspace", "wait 0.3", "release <Keyboard>/backspace");
-            Assert.Equal(new Vector3(3, 1.01f, 4), Quad.transform.position);
+            Assert.Equal(new Vector3(3, 1.5f, 4), Quad.transform.position);
             Assert.Equal(Quaternion.identity, Quad.transform.rotation);
 
             Assert.True(Disarmed(Do(ThrottleLow, Arm, "wait 0.3")));
@@ -201,7 +201,7 @@ namespace Tests
             var restarted = Do("press <Keyboard>/backspace", "wait 0.9", "release <Keyboard>/backspace");
             Assert.Equal("03", Shown(restarted, "Race/RaceHud/CountDown/Number"));
             Assert.Empty(Laps(restarted));
-            Assert.Equal(new Vector3(0, 0.01f, 0), Quad.transform.position);
+            Assert.Equal(new Vector3(0, 0.05f, 0), Quad.transform.position);
             Assert.Empty(errors);
         }
 
@@ -209,12 +209,14 @@ namespace Tests
         public void RepairGateRepairsTheProps()
         {
             OpenRace();
-            // Hits in a crash, as the collisions would leave them.
-            Quad.prop1.damage = 0.5f;
-            Quad.prop3.damage = 0.25f;
-            var crashed = Do("wait 0.6");
-            Assert.Equal("50%", Shown(crashed, "Race/OverlayCanvas/QuadStatus/Prop1"));
-            Assert.Equal("75%", Shown(crashed, "Race/OverlayCanvas/QuadStatus/Prop3"));
+            Do(ThrottleLow, Arm);
+            Go();
+            // Up and forwards, then the throttle cut: the quad falls 10 m onto the ground and stays on it.
+            var crashed = Do("press <Gamepad>/leftStick 0,0.2", "press <Gamepad>/rightStick 0,0.3", "wait 0.2", "press <Gamepad>/rightStick 0,0",
+                "wait 1.3", ThrottleLow, "wait 3");
+            Assert.InRange(Quad.transform.position.y, 0, 0.1f);
+            Assert.NotEqual("100%", Shown(crashed, "Race/OverlayCanvas/QuadStatus/Prop1"));
+            Assert.NotEqual("100%", Shown(crashed, "Race/OverlayCanvas/QuadStatus/Prop3"));
             Cross(RepairGate);
             var repaired = Do("wait 0.6");
             Assert.Equal("100%", Shown(repaired, "Race/OverlayCanvas/QuadStatus/Prop1"));
@@ -319,7 +321,7 @@ namespace Tests
             Assert.DoesNotContain(replay, l => l.StartsWith("Race/RaceHud/") || l.StartsWith("Race/OsdCanvas/"));
 
             Do("click Race/ReplayCanvas/Play", "wait 0.5");
-            Assert.Equal(new Vector3(0, 0.01f, 0), Quad.transform.position);
+            Assert.Equal(new Vector3(0, 0.05f, 0), Quad.transform.position);
             Do("wait 1");
             Assert.Equal(Gate(0).position + Gate(0).forward, Quad.transform.position);
             Do("click Race/ReplayCanvas/Pause", "wait 1.5");
@@ -327,7 +329,7 @@ namespace Tests
             Do("click Race/ReplayCanvas/Play", "wait 1.5");
             Assert.Equal(Gate(1).position + Gate(1).forward, Quad.transform.position);
             Do("click Race/ReplayCanvas/Stop", "click Race/ReplayCanvas/Play", "wait 0.5");
-            Assert.Equal(new Vector3(0, 0.01f, 0), Quad.transform.position);
+            Assert.Equal(new Vector3(0, 0.05f, 0), Quad.transform.position);
 
             var exited = Do("click Race/ReplayCanvas/Exit");
             Assert.Null(Shown(exited, "Race/ReplayCanvas/Play/Label"));

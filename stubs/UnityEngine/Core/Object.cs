@@ -115,7 +115,7 @@ namespace UnityEngine
         internal bool awoken, started, startQueued, live;
         internal List<Coroutine> coroutines = new List<Coroutine>();
 
-        internal void Message(string method) => Messages.Send(this, method);
+        internal void Message(string method, object arg = null) => Messages.Send(this, method, arg);
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
@@ -148,25 +148,26 @@ namespace UnityEngine
     {
         static readonly Dictionary<(Type, string), MethodInfo> cache = new Dictionary<(Type, string), MethodInfo>();
 
-        internal static MethodInfo Find(Type type, string method)
+        // A message with an argument (a collision) may also be written without its parameter, as in Unity.
+        internal static MethodInfo Find(Type type, string method, bool withArg = false)
         {
             lock (cache)
             {
                 if (cache.TryGetValue((type, method), out var m)) return m;
                 for (Type t = type; t != null && m == null && t != typeof(MonoBehaviour); t = t.BaseType)
                     m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .FirstOrDefault(x => x.Name == method && x.GetParameters().Length == 0 && !x.IsGenericMethod);
+                        .FirstOrDefault(x => x.Name == method && x.GetParameters().Length <= (withArg ? 1 : 0) && !x.IsGenericMethod);
                 return cache[(type, method)] = m;
             }
         }
 
-        internal static void Send(Component c, string method)
+        internal static void Send(Component c, string method, object arg = null)
         {
-            MethodInfo m = Find(c.GetType(), method);
+            MethodInfo m = Find(c.GetType(), method, arg != null);
             if (m == null) return;
             try
             {
-                object r = m.Invoke(c, null);
+                object r = m.Invoke(c, m.GetParameters().Length == 0 ? null : new[] { arg });
                 if (r is IEnumerator e && c is MonoBehaviour mb && !mb.destroyed && mb.gameObject.activeInHierarchy)
                     mb.StartCoroutine(e);
             }

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's physics: no contact resolution; rays against collider boxes and spheres, rigidbodies integrate their velocities.
+// Stand-in for the Unity engine's physics: rays against collider boxes and spheres; rigidbodies integrate their velocities and
+// touch other colliders' boxes (no joints, friction or continuous collision).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,6 +26,7 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
 
         public bool Raycast(Ray ray, out RaycastHit hit, float maxDistance)
         {
@@ -67,6 +69,46 @@ namespace UnityEngine
             distance = (transform.TransformPoint(center + o + d * tMin) - ray.origin).magnitude;
             return true;
         }
+
+        // This collider's box in world space (centre, unit axes, half sizes); a sphere has none.
+        internal virtual bool WorldBox(out Vector3 c, out Vector3[] axes, out Vector3 half) => WorldBox(Vector3.zero, Vector3.one, out c, out axes, out half);
+
+        protected bool WorldBox(Vector3 center, Vector3 size, out Vector3 c, out Vector3[] axes, out Vector3 half)
+        {
+            Quaternion r = transform.rotation;
+            Vector3 s = transform.lossyScale;
+            c = transform.TransformPoint(center);
+            axes = new[] { r * Vector3.right, r * Vector3.up, r * Vector3.forward };
+            half = new Vector3(Mathf.Abs(size.x * s.x), Mathf.Abs(size.y * s.y), Mathf.Abs(size.z * s.z)) * 0.5f;
+            return true;
+        }
+
+        // How deep this collider reaches into the box (c, axes, half), negative when apart, along the normal that
+        // points out of the box, and the deepest point of this collider (boxes by separating axes).
+        internal virtual float Depth(Vector3 c, Vector3[] axes, Vector3 half, out Vector3 normal, out Vector3 point)
+        {
+            WorldBox(out Vector3 myC, out Vector3[] my, out Vector3 myHalf);
+            float depth = float.PositiveInfinity;
+            normal = Vector3.up;
+            var candidates = new List<Vector3>(my.Concat(axes));
+            foreach (Vector3 a in my)
+                foreach (Vector3 b in axes)
+                    candidates.Add(Vector3.Cross(a, b));
+            foreach (Vector3 axis in candidates)
+            {
+                if (axis.sqrMagnitude < 1e-8f) continue;
+                Vector3 n = axis.normalized;
+                float dist = Vector3.Dot(myC - c, n);
+                float overlap = Extent(my, myHalf, n) + Extent(axes, half, n) - Mathf.Abs(dist);
+                if (overlap < depth) { depth = overlap; normal = dist < 0 ? -n : n; }
+            }
+            point = myC;
+            for (int i = 0; i < 3; i++) point -= my[i] * (Vector3.Dot(my[i], normal) > 0 ? myHalf[i] : -myHalf[i]);
+            return depth;
+        }
+
+        static float Extent(Vector3[] axes, Vector3 half, Vector3 n) =>
+            Mathf.Abs(Vector3.Dot(axes[0], n)) * half.x + Mathf.Abs(Vector3.Dot(axes[1], n)) * half.y + Mathf.Abs(Vector3.Dot(axes[2], n)) * half.z;
     }
 
     public class BoxCollider : Collider
@@ -74,6 +116,7 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
         internal override bool Hit(Ray ray, out float distance, out Vector3 normal) => Box(ray, center, size, out distance, out normal);
+        internal override bool WorldBox(out Vector3 c, out Vector3[] axes, out Vector3 half) => WorldBox(center, size, out c, out axes, out half);
     }
 
     // The mesh of a placeholder is a unit box, so a MeshCollider is the box of its transform's scale.
@@ -98,6 +141,34 @@ namespace UnityEngine
             distance = -b - Mathf.Sqrt(disc);
             normal = (ray.GetPoint(distance) - c).normalized;
             return true;
+        }
+
+        internal override bool WorldBox(out Vector3 c, out Vector3[] axes, out Vector3 half)
+        {
+            (c, axes, half) = (default, null, default);
+            return false;
+        }
+
+        // Against the box's closest point to the centre; a centre inside the box leaves by the nearest face.
+        internal override float Depth(Vector3 c, Vector3[] axes, Vector3 half, out Vector3 normal, out Vector3 point)
+        {
+            Vector3 s = transform.lossyScale;
+            Vector3 p = transform.TransformPoint(center);
+            float r = radius * Mathf.Max(Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)), Mathf.Abs(s.z));
+            Vector3 closest = c;
+            float inside = float.PositiveInfinity;
+            normal = Vector3.up;
+            for (int i = 0; i < 3; i++)
+            {
+                float d = Vector3.Dot(p - c, axes[i]);
+                closest += axes[i] * Mathf.Clamp(d, -half[i], half[i]);
+                if (half[i] - Mathf.Abs(d) < inside) { inside = half[i] - Mathf.Abs(d); normal = d < 0 ? -axes[i] : axes[i]; }
+            }
+            float gap = (p - closest).magnitude;
+            if (gap > 1e-6f) normal = (p - closest) / gap;
+            else gap = -inside;
+            point = p - normal * r;
+            return r - gap;
         }
     }
 
@@ -128,13 +199,13 @@ namespace UnityEngine
         public Collider thisCollider { get; internal set; }
     }
 
-    // Never raised: the stand-in resolves no contacts.
     public class Collision
     {
+        internal ContactPoint contact;
         public Collider collider { get; internal set; }
         public Vector3 impulse { get; internal set; }
         public Vector3 relativeVelocity { get; internal set; }
-        public ContactPoint GetContact(int index) => default;
+        public ContactPoint GetContact(int index) => contact;
     }
 
     public static class Physics
@@ -142,9 +213,62 @@ namespace UnityEngine
         public const int DefaultRaycastLayers = ~(1 << 2);
         public static bool autoSimulation { get; set; } = true;
 
+        // Unity's default contact offset: colliders this close touch.
+        const float ContactOffset = 0.01f;
+        // The pairs (the body's collider, the other) that touched in the last step.
+        static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
+
+        // Moves the bodies; a non-kinematic body's colliders that touch another solid box raise OnCollisionEnter on the body's
+        // scripts when the touch begins and OnCollisionExit when it ends, and are put back on its surface, without the
+        // velocity into it.
         public static void Simulate(float step)
         {
-            foreach (Rigidbody rb in Player.Live<Rigidbody>()) rb.Step(step);
+            List<Collider> solids = Player.Live<Collider>().Where(c => c.enabled && !c.isTrigger).ToList();
+            var now = new HashSet<(Collider, Collider)>();
+            var events = new List<(Rigidbody, string, Collision)>();
+            foreach (Rigidbody rb in Player.Live<Rigidbody>())
+            {
+                rb.Step(step);
+                if (!rb.isKinematic) Touch(rb, solids, now, events);
+            }
+            foreach (var (mine, other) in touching)
+                if (!now.Contains((mine, other)) && mine && mine.GetComponentInParent<Rigidbody>() is Rigidbody body)
+                    events.Add((body, "OnCollisionExit", new Collision { collider = other, contact = new ContactPoint { thisCollider = mine } }));
+            touching = now;
+            foreach (var (rb, message, collision) in events)
+                foreach (MonoBehaviour mb in rb.GetComponents<MonoBehaviour>())
+                    if (!mb.destroyed) mb.Message(message, collision);
+        }
+
+        static void Touch(Rigidbody rb, List<Collider> solids, HashSet<(Collider, Collider)> now, List<(Rigidbody, string, Collision)> events)
+        {
+            Collider[] own = rb.GetComponentsInChildren<Collider>();
+            var contacts = new List<(Collider mine, Collider other)>();
+            foreach (Collider mine in own.Where(c => c.enabled && !c.isTrigger))
+                foreach (Collider other in solids.Except(own))
+                {
+                    if (!other.WorldBox(out Vector3 c, out Vector3[] axes, out Vector3 half)) continue;
+                    if (mine.Depth(c, axes, half, out Vector3 normal, out Vector3 point) < -ContactOffset) continue;
+                    contacts.Add((mine, other));
+                    now.Add((mine, other));
+                    if (touching.Contains((mine, other))) continue;
+                    float into = Mathf.Min(0, Vector3.Dot(rb.velocity, normal));
+                    events.Add((rb, "OnCollisionEnter", new Collision
+                    {
+                        collider = other,
+                        relativeVelocity = rb.velocity,
+                        impulse = normal * -into * rb.mass,
+                        contact = new ContactPoint { point = point, normal = normal, thisCollider = mine },
+                    }));
+                }
+            foreach (var (mine, other) in contacts)
+            {
+                other.WorldBox(out Vector3 c, out Vector3[] axes, out Vector3 half);
+                float depth = mine.Depth(c, axes, half, out Vector3 normal, out _);
+                if (depth <= 0) continue;
+                rb.position += normal * depth;
+                rb.velocity -= normal * Mathf.Min(0, Vector3.Dot(rb.velocity, normal));
+            }
         }
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance, int layerMask = DefaultRaycastLayers)
