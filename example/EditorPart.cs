@@ -13,7 +13,7 @@ namespace Example
 {
     public static class EditorPart
     {
-        public static void Build(GameObject editor)
+        public static void Build(GameObject editor, EditorScene scene)
         {
             // First, so the other scripts read this frame's mouse and keys.
             var input = Kit.Object("Input", editor).AddComponent<EditorInputInstance>();
@@ -71,6 +71,9 @@ namespace Example
                 r.dragObject = r.gameObject.AddComponent<DragOrderObject>();
             });
 
+            // A loaded track (from the main menu or the Open dialog) shows its elements and gates.
+            scene.OnSceneLoaded += () => { elementList.UpdateContents(); gateList.UpdateContents(); };
+
             GameObject tabs = Kit.Object("Tabs", editor);
             PanelToggle elementsTab = Panel(elements, elementList.OnShown, elementList.OnHidden);
             PanelToggle gatesTab = Panel(gates, gateList.OnShown, gateList.OnHidden);
@@ -98,13 +101,7 @@ namespace Example
 
             GameObject open = Kit.Object("OpenDialog", editor, false);
             var openDialog = open.AddComponent<TrackOpenDialog>();
-            // Closing the dialog after a track is opened shows its elements and gates.
-            openDialog.panel = Panel(open, openDialog.OnShown, () =>
-            {
-                openDialog.OnHidden();
-                elementList.UpdateContents();
-                gateList.UpdateContents();
-            });
+            openDialog.panel = Panel(open, openDialog.OnShown, openDialog.OnHidden);
             Files(open, out openDialog.scrollContent, out openDialog.fileRowEvenPrefab, out openDialog.fileRowOddPrefab);
             Kit.Button(open, "Open", "Open", openDialog.OnFileOpen);
             Kit.Button(open, "Cancel", "Cancel", openDialog.panel.Hide);

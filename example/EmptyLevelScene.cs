@@ -17,18 +17,18 @@ namespace Example
 
         public static void Build()
         {
-            new GameObject("EditorScene").AddComponent<EditorScene>();
+            var scene = new GameObject("EditorScene").AddComponent<EditorScene>();
             var helper = new GameObject("InstancesHelper").AddComponent<InstancesHelper>();
             helper.editor = new GameObject("Editor");
             helper.race = new GameObject("Race");
             Race(helper.race);
-            Editor(helper.editor);
+            Editor(helper.editor, scene);
         }
 
         // The local race (RaceScene.cs).
         static void Race(GameObject race) => RaceScene.Build(race);
 
         // The track editor (EditorPart.cs).
-        static void Editor(GameObject editor) => EditorPart.Build(editor);
+        static void Editor(GameObject editor, EditorScene scene) => EditorPart.Build(editor, scene);
     }
 }

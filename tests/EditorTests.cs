@@ -274,7 +274,11 @@ namespace Tests
         public void OpenLoadsALocalTrackAndListsItsElements()
         {
             SavedTrack("Mine");
-            OpenEditor(1);
+            // From the main menu the lists show the track at once, without a tab clicked.
+            OpenEditor(0);
+            var fromMenu = Screen();
+            Assert.Contains("Editor/Elements/Content/2/Label: Gate", fromMenu);
+            Assert.Contains("Editor/Gates/Content/1/Label: Gate 1", fromMenu);
             Place(1, 9);
             var files = Screen("click Editor/Menu/Open");
             Assert.Contains("Editor/OpenDialog/Files/Content/0/Label: Mine", files);
@@ -284,7 +288,9 @@ namespace Tests
             Near(new Vector3(2, 1, 1), Elements[2].transform.localScale);
             Assert.Equal("Mine", EditorScene.instance.trackName);
             Assert.Contains("Editor/Elements/Content/2/Label: Gate", opened);
+            Assert.DoesNotContain(opened, l => l.StartsWith("Editor/Elements/Content/3/"));
             Assert.Contains("Editor/Gates/Content/1/Label: Gate 1", opened);
+            Assert.DoesNotContain(opened, l => l.StartsWith("Editor/Gates/Content/2/"));
             Assert.DoesNotContain(opened, l => l.StartsWith("Editor/OpenDialog/"));
             Assert.Empty(errors);
         }
