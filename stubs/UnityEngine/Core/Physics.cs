@@ -127,13 +127,19 @@ namespace UnityEngine
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
 
+        // The centre in world space and the radius scaled by the largest axis of the scale.
+        float WorldSphere(out Vector3 c)
+        {
+            Vector3 s = transform.lossyScale;
+            c = transform.TransformPoint(center);
+            return radius * Mathf.Max(Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)), Mathf.Abs(s.z));
+        }
+
         internal override bool Hit(Ray ray, out float distance, out Vector3 normal)
         {
             distance = 0;
             normal = default;
-            Vector3 s = transform.lossyScale;
-            Vector3 c = transform.TransformPoint(center);
-            float r = radius * Mathf.Max(Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)), Mathf.Abs(s.z));
+            float r = WorldSphere(out Vector3 c);
             Vector3 oc = ray.origin - c;
             if (oc.sqrMagnitude <= r * r) return false;
             float b = Vector3.Dot(oc, ray.direction), disc = b * b - (oc.sqrMagnitude - r * r);
@@ -152,9 +158,7 @@ namespace UnityEngine
         // Against the box's closest point to the centre; a centre inside the box leaves by the nearest face.
         internal override float Depth(Vector3 c, Vector3[] axes, Vector3 half, out Vector3 normal, out Vector3 point)
         {
-            Vector3 s = transform.lossyScale;
-            Vector3 p = transform.TransformPoint(center);
-            float r = radius * Mathf.Max(Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)), Mathf.Abs(s.z));
+            float r = WorldSphere(out Vector3 p);
             Vector3 closest = c;
             float inside = float.PositiveInfinity;
             normal = Vector3.up;
@@ -223,13 +227,14 @@ namespace UnityEngine
         // velocity into it.
         public static void Simulate(float step)
         {
-            List<Collider> solids = Player.Live<Collider>().Where(c => c.enabled && !c.isTrigger).ToList();
+            List<Collider> solids = null;
             var now = new HashSet<(Collider, Collider)>();
             var events = new List<(Rigidbody, string, Collision)>();
             foreach (Rigidbody rb in Player.Live<Rigidbody>())
             {
                 rb.Step(step);
-                if (!rb.isKinematic) Touch(rb, solids, now, events);
+                // The solid colliders are gathered only in a step that has a body to touch them.
+                if (!rb.isKinematic) Touch(rb, solids ??= Player.Live<Collider>().Where(c => c.enabled && !c.isTrigger).ToList(), now, events);
             }
             foreach (var (mine, other) in touching)
                 if (!now.Contains((mine, other)) && mine && mine.GetComponentInParent<Rigidbody>() is Rigidbody body)
@@ -243,9 +248,10 @@ namespace UnityEngine
         static void Touch(Rigidbody rb, List<Collider> solids, HashSet<(Collider, Collider)> now, List<(Rigidbody, string, Collision)> events)
         {
             Collider[] own = rb.GetComponentsInChildren<Collider>();
+            List<Collider> others = solids.Except(own).ToList();
             var contacts = new List<(Collider mine, Collider other)>();
             foreach (Collider mine in own.Where(c => c.enabled && !c.isTrigger))
-                foreach (Collider other in solids.Except(own))
+                foreach (Collider other in others)
                 {
                     if (!other.WorldBox(out Vector3 c, out Vector3[] axes, out Vector3 half)) continue;
                     if (mine.Depth(c, axes, half, out Vector3 normal, out Vector3 point) < -ContactOffset) continue;
