@@ -26,6 +26,9 @@ namespace TeldaLin
 
         public void Open(int trackId)
         {
+            // A request still pending for the last track or page is dropped, so its rows never
+            // land in the new list.
+            StopAllCoroutines();
             page = 0;
             onlineTrackId = trackId;
             ClearScrollRect();
@@ -103,6 +106,9 @@ namespace TeldaLin
         public void LoadMoreContent()
         {
             Debug.Log("LoadMoreContent");
+            // A second press before the page arrives asks for the same page again instead of adding
+            // it twice.
+            StopAllCoroutines();
             StartCoroutine(UpdateLeaderBoardDataAsync(page + 1));
         }
 

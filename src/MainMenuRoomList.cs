@@ -11,6 +11,10 @@ namespace TeldaLin
         public MainMenuRoomButton elementRowEvenPrefab;
         public MainMenuRoomButton elementRowOddPrefab;
         private List<MainMenuRoomButton> listElements = new List<MainMenuRoomButton>();
+        /// <summary>
+        /// Counts the clears, so a room list asked for before the last one is not added.
+        /// </summary>
+        private int listVersion = 0;
 
         // Start is called before the first frame update
         void Start()
@@ -48,10 +52,11 @@ namespace TeldaLin
         {
             if (MonoBehaviourSingleton<NetworkController>.instance.IsLoggedIn())
             {
-                // The panel can be disabled and enabled again while this waits, so two requests
-                // can both add rows.
+                // The panel can be disabled and enabled again while this waits; only the answer to
+                // the last request adds rows.
+                int version = listVersion;
                 var response = await MonoBehaviourSingleton<NetworkController>.instance.GetRoomList();
-                if (response.success && response.data.rooms != null)
+                if (version == listVersion && response.success && response.data.rooms != null)
                 {
                     int counter = 0;
                     foreach (var room in response.data.rooms)
@@ -92,6 +97,7 @@ namespace TeldaLin
 
         private void ClearScrollRect()
         {
+            listVersion++;
             listElements.Clear();
             foreach (Transform child in scrollContent.transform)
             {

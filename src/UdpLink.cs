@@ -72,9 +72,9 @@ namespace TeldaLin
 
         public UdpLink()
         {
-            // Scratch area for PtrToStructure; packet sizes passed to the Fill and Get methods
-            // must not exceed 1024 bytes or Marshal.Copy writes past it.
-            dataPtr = Marshal.AllocHGlobal(1024);
+            // Scratch area for PtrToStructure, as large as a staged packet, so every size the Fill
+            // and Get methods accept fits in it.
+            dataPtr = Marshal.AllocHGlobal(bufSize);
             
         }
 
@@ -398,7 +398,7 @@ namespace TeldaLin
 
             if (length == -1)
             {
-                size = stagedData.Length;
+                size = stagedData.Length - offset;
             }
 
             if (array.Length < size)
@@ -593,8 +593,8 @@ namespace TeldaLin
                 {
                     //IPv6 bind fix
                     case SocketError.AddressFamilyNotSupported:
-                        // Treated as success so a socket family mismatch does not stop the server.
-                        return true;
+                        // The socket is IPv4 only, so an address of another family is not bound.
+                        break;
                     case SocketError.AddressAlreadyInUse:
                         if (socket.AddressFamily == AddressFamily.InterNetworkV6)
                         {

@@ -155,6 +155,13 @@ namespace Tests
             Until(_ => heard.Contains("chat Host: hello"));
             guest.SendChat("hi there");
             Until(s => s.Contains("Race/RaceHud/Chat/Panel/Text: Host: hello\\nGuest: hi there\\n\n"));
+
+            // Scrolled up by the user after a message came in at the bottom, the chat stays there.
+            var scroll = RaceLogic.instance.chat.chatScrollRect;
+            Do("wait 0.6");
+            scroll.verticalNormalizedPosition = 1f;
+            Do("wait 1");
+            Assert.Equal(1f, scroll.verticalNormalizedPosition);
         }
 
         // The game's quad flies a lap through gates 0 to 2 (placed through each, as the physics would); Guest laps and finishes.

@@ -131,8 +131,12 @@ namespace Tests
             Assert.Contains(rows + "0/Nick: Guest\n", screen);
             Assert.Contains(rows + "0/Time: 00:30:000\n", screen);
             Assert.Contains(rows + "0/Lap3: 3.00:10:000\n", screen);
-            screen = Until(rows + "1/Nick: Host", "click " + rows + "1/Button");
+            // Load more pressed twice before the page comes: it is listed once.
+            Until(rows + "1/Nick: Host", "click " + rows + "1/Button", "click " + rows + "1/Button");
+            Thread.Sleep(200);
+            screen = Screen("wait 0.1");
             Assert.Contains(rows + "1/Time: 00:37:500\n", screen);
+            Assert.DoesNotContain(rows + "3/", screen);
             Assert.DoesNotContain("Load more", Until(s => !s.Contains(rows + "2/Button"), "click " + rows + "2/Button"));
 
             // Guest's ghost replayed: halfway through its first lap the quad is halfway to its first sample.

@@ -132,7 +132,7 @@ namespace UnityEngine
             routine.done = true;
             coroutines.Remove(routine);
         }
-        internal void StopAllCoroutines()
+        public void StopAllCoroutines()
         {
             foreach (var c in coroutines) c.done = true;
             coroutines.Clear();
