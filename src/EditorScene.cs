@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace TeldaLin {
@@ -137,7 +138,8 @@ namespace TeldaLin {
                 count += i;
             }
 
-            if(totalGateIds != count) {
+            // The sum alone passes ids such as 1, 1, 1, so the ids must also be 0 to n - 1, each once.
+            if(totalGateIds != count || !sceneGates.Select(tg => tg.data.gateId).OrderBy(id => id).SequenceEqual(Enumerable.Range(0, sceneGates.Count))) {
                 return TrackStatus.InvalidGateOrder;
             }
 

@@ -37,6 +37,10 @@ namespace TeldaLin
         /// The list is rebuilt only after the filter has been still for 1 second.
         /// </summary>
         private double filterUpdateTimeout = 1;
+        /// <summary>
+        /// Counts the clears, so an online page asked for before the last one is not added.
+        /// </summary>
+        private int listVersion = 0;
 
         // Start is called before the first frame update
         void Start()
@@ -75,16 +79,24 @@ namespace TeldaLin
                 {
                     Directory.CreateDirectory(userTrackPath);
                 }
-                // The filter is put into the search pattern, so "abc" gives "*abc*.track".
-                files.AddRange(Directory.GetFiles(userTrackPath, "*" + trackNameFilter + filePattern));
-
-                // The editor lists only user tracks; local races also list the prebuilt tracks
-                // that ship with the game.
-                if (sceneMode != SceneMode.Editor)
+                try
                 {
-                    string prebuildpath = Application.dataPath + prebuiltTrackDirectory + currentSceneName;
-                    Debug.Log("UpdateDirectoryContents " + prebuildpath);
-                    files.AddRange(Directory.GetFiles(prebuildpath, "*" + trackNameFilter + filePattern));
+                    // The filter is put into the search pattern, so "abc" gives "*abc*.track".
+                    files.AddRange(Directory.GetFiles(userTrackPath, "*" + trackNameFilter + filePattern));
+
+                    // The editor lists only user tracks; local races also list the prebuilt tracks
+                    // that ship with the game.
+                    if (sceneMode != SceneMode.Editor)
+                    {
+                        string prebuildpath = Application.dataPath + prebuiltTrackDirectory + currentSceneName;
+                        Debug.Log("UpdateDirectoryContents " + prebuildpath);
+                        files.AddRange(Directory.GetFiles(prebuildpath, "*" + trackNameFilter + filePattern));
+                    }
+                }
+                catch (System.Exception e)
+                {
+                    // A filter that is no valid search pattern, such as "a/b", matches no file.
+                    Debug.Log(e.Message);
                 }
 
                 int counter = 0;
@@ -215,10 +227,11 @@ namespace TeldaLin
             {
                 if (MonoBehaviourSingleton<NetworkController>.instance.IsLoggedIn())
                 {
+                    int version = listVersion;
                     // Asks for one page at currentOffset, limited to limit tracks for this scene
                     // and filter.
                     var response = await MonoBehaviourSingleton<NetworkController>.instance.GetTrackList(currentSceneId, -1, trackNameFilter, currentOffset, limit);
-                    if (response.success && response.data.tracks != null)
+                    if (version == listVersion && response.success && response.data.tracks != null)
                     {
                         // The counter starts at zero for each page, so the row look restarts on
                         // every page.
@@ -256,6 +269,7 @@ namespace TeldaLin
             // Any rebuild resets paging, so a new filter or scene starts again from the first
             // page.
             currentOffset = 0;
+            listVersion++;
             listElements.Clear();
             foreach (Transform child in scrollContent.transform)
             {

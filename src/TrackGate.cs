@@ -46,7 +46,8 @@ namespace TeldaLin
         /// </summary>
         void Start()
         {
-            iconPos = icon.transform.position;
+            if (icon != null)
+                iconPos = icon.transform.position;
             inEditor = TrackLoader.instance.sceneMode == SceneMode.Editor;
             gatePassRenderer.enabled = inEditor;
         }

@@ -80,7 +80,16 @@ namespace TeldaLin
             if (trackPathToLoad != "")
             {
                 Debug.Log(trackPathToLoad);
-                EditorScene.LoadLevel(File.ReadAllText(trackPathToLoad), trackNameToLoad, trackIdToLoad, sceneIdToLoad, trackPathToLoad);
+                try
+                {
+                    EditorScene.LoadLevel(File.ReadAllText(trackPathToLoad), trackNameToLoad, trackIdToLoad, sceneIdToLoad, trackPathToLoad);
+                }
+                catch (Exception ex)
+                {
+                    // A file that can't be read loads no track, as one that can't be parsed, and the
+                    // load still ends.
+                    Debug.LogError(ex);
+                }
             }
             else
             {

@@ -22,6 +22,10 @@ namespace TeldaLin
     public string currentSelectedPath = "";
     public string currentSelectedName = "";
     public int onlineTrackId = -1;
+    /// <summary>
+    /// Counts the clears, so online rows asked for before the last one are not added.
+    /// </summary>
+    private int listVersion = 0;
 
     /// <summary>
     /// Setting the pattern rebuilds the list at once; an empty pattern lists every file.
@@ -32,6 +36,7 @@ namespace TeldaLin
       set
       {
         _filePattern = value;
+        ClearScrollRect();
         UpdateDirectoryContents();
       }
     }
@@ -70,8 +75,9 @@ namespace TeldaLin
       if (NetworkController.instance.IsLoggedIn())
       {
         // Fetches the logged-in user's tracks for this scene.
+        int version = listVersion;
         var trackResponse = await NetworkController.instance.GetTrackList(EditorScene.instance.sceneId, NetworkController.instance.userId, "", 0, 10);
-        if (trackResponse.success && trackResponse.data.tracks != null)
+        if (version == listVersion && trackResponse.success && trackResponse.data.tracks != null)
         {
           foreach (var track in trackResponse.data.tracks)
           {
@@ -92,6 +98,7 @@ namespace TeldaLin
     public void OnShown()
     {
       currentSelectedPath = "";
+      onlineTrackId = -1;
       ClearScrollRect();
       UpdateDirectoryContents();
     }
@@ -153,6 +160,7 @@ namespace TeldaLin
 
     private void ClearScrollRect()
     {
+      listVersion++;
       foreach (Transform child in scrollContent.transform)
       {
         Destroy(child.gameObject);

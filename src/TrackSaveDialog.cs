@@ -27,6 +27,7 @@ namespace TeldaLin
       set
       {
         _filePattern = value;
+        ClearScrollRect();
         UpdateDirectoryContents();
       }
     }

@@ -35,11 +35,12 @@ namespace TeldaLin
         }
         
         /// <summary>
-        /// Both types are structs, so only Vector2 and Quaternion themselves match.
+        /// All four types are structs, so only they themselves match.
         /// </summary>
         public override bool CanConvert(Type objectType)
         {
-            return typeof(Vector2).IsAssignableFrom(objectType) || typeof(Quaternion).IsAssignableFrom(objectType);
+            return typeof(Vector2).IsAssignableFrom(objectType) || typeof(Vector3).IsAssignableFrom(objectType) ||
+                   typeof(Vector4).IsAssignableFrom(objectType) || typeof(Quaternion).IsAssignableFrom(objectType);
         }
     }
 }

@@ -139,5 +139,19 @@ namespace Tests
             Assert.Equal(4, track.gates.Count);
             Assert.NotNull(track.children[0].GetComponent<TrackStart>());
         }
+
+        // The chosen file gone before OK: no track is loaded, but the load ends and the main menu can be reached again.
+        [Fact]
+        public void OkWithTheChosenTrackFileGoneStillEndsTheLoad()
+        {
+            UserTrack("Gone");
+            Screen("click MainMenu/Local", "click LocalMenu/TimeRace", "click Quads/List/Content/0", "click Quads/OK",
+                "click Scenes/List/Content/0", "click Scenes/OK", "click Tracks/List/Content/0");
+            File.Delete(Path.Combine(data, "levels", "EmptyLevel", "Gone.track"));
+            Assert.DoesNotContain("LoadingScreen/Label: Loading...", Screen("click Tracks/OK", "wait 1"));
+            Assert.Empty(EditorScene.instance.children);
+            Assert.Contains("MainMenu/Local/Label: Local", Screen("press <Keyboard>/escape", "release <Keyboard>/escape", "click Race/PauseMenu/Exit", "wait 1"));
+            Assert.Contains(errors, e => e.Contains("FileNotFoundException"));
+        }
     }
 }
