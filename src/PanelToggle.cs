@@ -60,11 +60,10 @@ namespace TeldaLin
 
         public void Toggle()
         {
-            // activeInHierarchy is read after the change. A panel under an inactive parent
-            // therefore reads as hidden and fires onHide even after being activated.
-            togglePanel.SetActive(!togglePanel.activeInHierarchy);
+            // The panel's own state is read, so a panel under an inactive parent toggles too.
+            togglePanel.SetActive(!togglePanel.activeSelf);
 
-            if (togglePanel.activeInHierarchy)
+            if (togglePanel.activeSelf)
             {
                 m_OnShow.Invoke();
             }

@@ -491,6 +491,9 @@ namespace TeldaLin
 
         private void SetupGhostReplay(Ghost ghost)
         {
+            // Without a ghost (not logged in, or the download failed) the race goes on.
+            if (ghost == null)
+                return;
             SetupGhostOpponent(ghost);
             StopRace();
             OpenGhostReplay();

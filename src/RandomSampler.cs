@@ -19,9 +19,10 @@ namespace TeldaLin
 
         void Start()
         {
-            // Replaces any AudioSource assigned in the inspector with the one on this game object;
-            // it is null if none is attached.
-            audioSource = GetComponent<AudioSource>();
+            // Without an AudioSource assigned in the inspector, the one on this game object is
+            // used; it is null if none is attached.
+            if (audioSource == null)
+                audioSource = GetComponent<AudioSource>();
             LoadAudioClips();
         }
 

@@ -156,6 +156,13 @@ namespace Tests
             Until(s => RaceLogic.instance.ghostQuad1.gameObject.activeSelf);
             Screen("wait 6.25");
             Near(new Vector3(4, 1, 5), RaceLogic.instance.ghostQuad1.transform.position);
+
+            // A ghost gone from the server (its track deleted) is not replayed: the leaderboard stays up.
+            Until(rows + "0/Nick: Guest", "click Race/RaceHud/LeaderBoard");
+            Assert.True(WebApi.DeleteTrackAsync(guest, id).GetAwaiter().GetResult().success);
+            screen = Until(_ => !RaceLogic.instance.loadingSpinner.activeSelf, "click " + rows + "0/Replay");
+            Assert.DoesNotContain("Race/ReplayCanvas/", screen);
+            Assert.Contains(rows + "0/Nick: Guest\n", screen);
             Assert.Empty(errors);
         }
 
