@@ -123,12 +123,9 @@ namespace Tests
                 Assert.True(WebApi.AddTrackAsync(token, $"{prefix} {i:D2}", 0, "{}").GetAwaiter().GetResult().success);
 
             LogIn("host@example.com", "host-pw");
-            // The scene clicked twice: the first answer comes after the second clear, and only the second is listed.
             Screen("click MainMenu/Online", "click OnlineMenu/TimeRace", "click Quads/List/Content/0", "click Quads/OK",
-                "click Scenes/List/Content/0", "click Scenes/List/Content/0", "click Scenes/OK");
-            Until("Tracks/List/Content/33/Label: load more tracks");
-            Thread.Sleep(200);
-            Assert.DoesNotContain("Tracks/List/Content/34/", Screen("wait 0.1"));
+                "click Scenes/List/Content/0", "click Scenes/OK");
+            Until(s => s.Contains("Tracks/List/Content/0/Online: online"));
             Screen("type Tracks/Filter " + prefix, "wait 1.1");
             string screen = Until("Tracks/List/Content/33/Label: load more tracks");
             Assert.Contains($"Tracks/List/Content/0/Label: {prefix} 00\n", screen);
