@@ -483,6 +483,10 @@ namespace TeldaLin
                         // Waits on the Task from inside the coroutine so the loading screen stays
                         // up until online preparation completes.
                         yield return new WaitUntil(() => task.IsCompleted);
+                        if (task.IsFaulted)
+                        {
+                            Debug.LogException(task.Exception);
+                        }
                         break;
                     }
                 default:
