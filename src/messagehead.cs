@@ -34,7 +34,7 @@ namespace TeldaLin
                 }
                 byte t = reader.ReadByte();
                 // Type bytes of 6 or more are rejected before the cast.
-                if(t >= 6) 
+                if(t >= (byte)MessageType.Count) 
                 { 
                     return valid; 
                 }
