@@ -468,9 +468,7 @@ namespace TeldaLin
         {
             get
             {
-                int data = 0;
-
-                return (short)data;
+                return 0;
             }
             internal set
             {

@@ -55,7 +55,7 @@ namespace TeldaLin
             BinaryWriter writer = new BinaryWriter(stream);
 
             head.serialize(writer);
-            writer.Write((byte)messageType);
+            writer.Write(messageType);
             SerialUtil.writeString(writer, message);
             
             return stream.ToArray();

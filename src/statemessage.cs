@@ -105,7 +105,7 @@ namespace TeldaLin
 
         private float byteToDeg(byte b)
         {
-            return (float)(ByteToDegFactor * b);
+            return ByteToDegFactor * b;
         }
         
         private byte rpmToByte(float d)
@@ -115,7 +115,7 @@ namespace TeldaLin
 
         private float byteToRpm(byte b)
         {
-            return (float)(ByteToRpmFactor * b);
+            return ByteToRpmFactor * b;
         }
     }
 }
