@@ -182,16 +182,16 @@ namespace TeldaLin
         private void ReceiveThread()
         {
             byte[] data = new byte[bufSize];
-            byte[] d;
-            bool l = false;
+            byte[] dropped;
+            bool draining = false;
 
             
             while (threadsRunning)
             {
                 try
                 {
-                    l = true;
-                    while (l)
+                    draining = true;
+                    while (draining)
                     {
                         var num = NativeReceiveFrom(data, endpoint);
 
@@ -209,13 +209,13 @@ namespace TeldaLin
                             // entries only briefly.
                             if (receiveQueue.Count > maxQueueSize)
                             {
-                                receiveQueue.TryDequeue(out d);
+                                receiveQueue.TryDequeue(out dropped);
                                 
                             }
                         }
                         else
                         {
-                            l = false;
+                            draining = false;
                         }
                     }
 

@@ -108,9 +108,9 @@ namespace TeldaLin
             return ByteToDegFactor * b;
         }
         
-        private byte rpmToByte(float d)
+        private byte rpmToByte(float rpm)
         {
-            return (byte)Mathf.RoundToInt(RpmToByteFactor * d);
+            return (byte)Mathf.RoundToInt(RpmToByteFactor * rpm);
         }
 
         private float byteToRpm(byte b)
