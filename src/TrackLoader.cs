@@ -195,10 +195,10 @@ namespace TeldaLin
             }
 
             // Add video receiver to quad object
-            GameObject reveiverInstance = GameObject.Find("VideoReceiver");
-            if (reveiverInstance != null)
+            GameObject receiverInstance = GameObject.Find("VideoReceiver");
+            if (receiverInstance != null)
             {
-                VideoReceiver videoReceiver = reveiverInstance.GetComponentInChildren<VideoReceiver>();
+                VideoReceiver videoReceiver = receiverInstance.GetComponentInChildren<VideoReceiver>();
                 Quad quad = quadInstance.GetComponent<Quad>();
                 if (videoReceiver != null && quad != null)
                     quad.playerPosition = videoReceiver.transform;
