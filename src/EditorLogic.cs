@@ -425,12 +425,12 @@ namespace TeldaLin {
                 // handle's full translation, rotation and scale.
                 mTransform.SetTRS(handleTransformOrigin);
 
-                Transform[] handleParents = new Transform[selection.selectionList.Count];
+                Transform[] originalParents = new Transform[selection.selectionList.Count];
 
                 for (int i = 0; i < selection.selectionList.Count; i++) {
                     GameObject go = selection.selectionList[i];
                     go.transform.SetTRS(selectionTransformOrigin[i]);
-                    handleParents[i] = go.transform.parent;
+                    originalParents[i] = go.transform.parent;
                     go.transform.parent = mTransform;
                 }
 
@@ -438,7 +438,7 @@ namespace TeldaLin {
 
                 // The original parents are restored. World pose is kept, so the new pose stays.
                 for (int i = 0; i < selection.selectionList.Count; i++) {
-                    selection.selectionList[i].transform.parent = handleParents[i];
+                    selection.selectionList[i].transform.parent = originalParents[i];
                 }
                 return;
             }
