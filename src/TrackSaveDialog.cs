@@ -74,13 +74,13 @@ namespace TeldaLin
       // Nothing is saved until a row is picked or a name is typed.
       if (currentSelectedPath != "")
       {
-        string errorString = "";
-        // On Valid, the text SaveLevel leaves in errorString is what gets written to the file.
-        switch (EditorScene.SaveLevel(ref errorString))
+        string trackJson = "";
+        // On Valid, the text SaveLevel leaves in trackJson is what gets written to the file.
+        switch (EditorScene.SaveLevel(ref trackJson))
         {
           case TrackStatus.Valid:
             // WriteAllText replaces an existing file of the same name without asking.
-            System.IO.File.WriteAllText(currentSelectedPath, errorString);
+            System.IO.File.WriteAllText(currentSelectedPath, trackJson);
             break;
           case TrackStatus.MissingStart:
             Message.ShowMessage("Error", "Start block is missing. Please add a start block first.");
