@@ -133,13 +133,13 @@ namespace TeldaLin {
                 totalGateIds += tg.data.gateId;
             }
 
-            int count = 0;
+            int expectedTotalGateIds = 0;
             for(int i=0; i<sceneGates.Count; i++) {
-                count += i;
+                expectedTotalGateIds += i;
             }
 
             // The sum alone passes ids such as 1, 1, 1, so the ids must also be 0 to n - 1, each once.
-            if(totalGateIds != count || !sceneGates.Select(tg => tg.data.gateId).OrderBy(id => id).SequenceEqual(Enumerable.Range(0, sceneGates.Count))) {
+            if(totalGateIds != expectedTotalGateIds || !sceneGates.Select(tg => tg.data.gateId).OrderBy(id => id).SequenceEqual(Enumerable.Range(0, sceneGates.Count))) {
                 return TrackStatus.InvalidGateOrder;
             }
 
