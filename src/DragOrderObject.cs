@@ -54,12 +54,12 @@ namespace TeldaLin
         public void OnPointerEnter(PointerEventData eventData)
         {
             {
-                GameObject dropped = container.objectBeingDragged;
-                if (dropped != null && dropped != this.gameObject)              // are we dragging an element?
+                GameObject dragged = container.objectBeingDragged;
+                if (dragged != null && dragged != this.gameObject)              // are we dragging an element?
                 {
                     int siblingIndex = this.transform.GetSiblingIndex();
-                    int oldSiblingIndex = dropped.transform.GetSiblingIndex();
-                    dropped.transform.SetSiblingIndex(siblingIndex);
+                    int oldSiblingIndex = dragged.transform.GetSiblingIndex();
+                    dragged.transform.SetSiblingIndex(siblingIndex);
 
                     // Both indices are sibling positions from before the move. They are reported
                     // through the entered item's delegate, not the dragged item's.

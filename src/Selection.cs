@@ -89,9 +89,9 @@ namespace TeldaLin
             {
                 Destroy(sh);
             }
-            var selection = go.GetComponent<SelectionHighlight>();
-            if(selection!=null)
-                Destroy(selection);
+            var highlight = go.GetComponent<SelectionHighlight>();
+            if(highlight!=null)
+                Destroy(highlight);
         }
         void AddSelectionHighlight(GameObject go)
         {
