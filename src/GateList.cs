@@ -76,8 +76,7 @@ namespace TeldaLin
                         // far, and its stored gate data is changed.
                         if (idToGateDict.ContainsKey(tg.data.gateId))
                         {
-                            int newid = FindNextFreeGateId();
-                            tg.data.gateId = newid;
+                            tg.data.gateId = FindNextFreeGateId();
                             idToGateDict.Add(tg.data.gateId, elementsInEditor[i]);
                         }
                         else
