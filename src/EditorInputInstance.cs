@@ -153,11 +153,11 @@ namespace TeldaLin
 					break;
 			}
 		}
-        void Vector2DAction(ref float vec1, ref float vec2, InputAction.CallbackContext context)
+        void Vector2DAction(ref float x, ref float y, InputAction.CallbackContext context)
 		{
 			Vector2 vec = context.ReadValue<Vector2>();
-			vec1 = vec.x;
-			vec2 = vec.y;
+			x = vec.x;
+			y = vec.y;
 		}
 
 		// context functions
@@ -171,11 +171,11 @@ namespace TeldaLin
 		{
 			// The delta is the change since the previous callback. The very first callback
 			// measures from (0,0).
-			float mouseX = rawMouseX;
-			float mouseY = rawMouseY;
+			float previousMouseX = rawMouseX;
+			float previousMouseY = rawMouseY;
 			Vector2DAction(ref rawMouseX, ref rawMouseY, context);
-			rawMouseDeltaX = rawMouseX - mouseX;
-			rawMouseDeltaY = rawMouseY - mouseY;
+			rawMouseDeltaX = rawMouseX - previousMouseX;
+			rawMouseDeltaY = rawMouseY - previousMouseY;
 		}
 
 		/// <summary>
