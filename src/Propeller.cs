@@ -28,18 +28,18 @@ namespace TeldaLin
 
         public void OnCollision(Collision collision)
         {
-            float impDiff = collision.impulse.magnitude;
+            float impulse = collision.impulse.magnitude;
             float relVel = collision.relativeVelocity.magnitude;
 
             // Soft contacts of a stopped prop are ignored.
-            if (relVel > 1 || impDiff > 1 || rpm > 200)
+            if (relVel > 1 || impulse > 1 || rpm > 200)
             {
                 // Example: 20000 rpm gives 0.3; with relVel 5, impulse 2 and durability 1 the
                 // damage added is 0.3·5·2·0.0075 = 0.0225.
                 float rpmFactor = rpm * 0.00001f + 0.1f;
                 // Guard keeps zero durability from dividing by zero.
-                float durab = 1f / Mathf.Max(0.001f, durability);
-                float addDmg = rpmFactor * relVel * impDiff * 0.0075f * durab;
+                float inverseDurability = 1f / Mathf.Max(0.001f, durability);
+                float addDmg = rpmFactor * relVel * impulse * 0.0075f * inverseDurability;
 
                 if (addDmg > 0)
                 {
