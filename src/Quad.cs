@@ -155,11 +155,11 @@ namespace TeldaLin
 
         public void Init(QuadConfig conf)
         {
-            GameObject iinput = GameObject.Find("RaceInputInstance");
+            GameObject inputObject = GameObject.Find("RaceInputInstance");
 
-            if (iinput != null)
+            if (inputObject != null)
             {
-                inputInstance = iinput.GetComponent<CustomInputInstance>();
+                inputInstance = inputObject.GetComponent<CustomInputInstance>();
             }
 
             GameObject fpvcamera = GameObject.Find("FpvCamera");
@@ -871,22 +871,22 @@ namespace TeldaLin
                     int x = i % 30;
                     int y = i / 30;
 
-                    int _i = (y * 30) + x;
+                    int cellIndex = (y * 30) + x;
 
-                    if (_i < osdData.Length)
+                    if (cellIndex < osdData.Length)
                     {
-                        byte c = osdData[_i];
+                        byte c = osdData[cellIndex];
 
                         int tx = c % 36;
                         int ty = c / 36;
-                        int _c = (ty * 36) + tx;
+                        int tileIndex = (ty * 36) + tx;
 
                         // Characters that have no tile are left as they were, not cleared.
-                        if (_c < osdTiles.Length)
+                        if (tileIndex < osdTiles.Length)
                         {
                             // Tiles are centred on the tilemap origin. Column 0 maps to x -15 and
                             // column 29 to x 14. Row 0 maps to y 8 and row 15 to y -7.
-                            osdTileMap.SetTile(new Vector3Int(-15 + x, 8 - y, 0), osdTiles[_c]);
+                            osdTileMap.SetTile(new Vector3Int(-15 + x, 8 - y, 0), osdTiles[tileIndex]);
                         }
                     }
                 }
