@@ -666,7 +666,7 @@ namespace TeldaLin
                 Debug.Log("mNetworkQuads exists");
                 // The object is hidden before Destroy, since Destroy takes effect only at the end
                 // of the frame.
-                Component c = (Component)mNetworkQuads[id];
+                Component c = mNetworkQuads[id];
                 c.gameObject.SetActive(false);
                 mNetworkQuads.Remove(id);
                 Destroy(c.gameObject);
