@@ -67,10 +67,8 @@ namespace TeldaLin
         /// </summary>
         void updateMotorPhase()
         {
-            const float pi = Mathf.PI;
-
             float rotFreq = currentRpm / 60f;
-            float omega = 2f * pi;
+            float omega = 2f * Mathf.PI;
             float dPhase = omega * Time.deltaTime * rotFreq;
 
             phase += dPhase;

@@ -120,8 +120,7 @@ namespace TeldaLin
         /// </summary>
         public string toJson()
         {
-            string json = JsonUtility.ToJson(this);
-            return json;
+            return JsonUtility.ToJson(this);
         }
 
         public void fromJson(string json)

@@ -90,8 +90,7 @@ namespace TeldaLin
 
         public string toJson()
         {
-            string json = JsonUtility.ToJson(this);
-            return json;
+            return JsonUtility.ToJson(this);
         }
 
         public void fromJson(string json)
