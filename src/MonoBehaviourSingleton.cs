@@ -54,7 +54,7 @@ namespace TeldaLin
                         // placed in a scene.
                         var manager = singleton.AddComponent<T>();
                         // manager is a MonoBehaviourSingleton
-                        MonoBehaviourSingleton<T> dm = (object)manager as MonoBehaviourSingleton<T>;
+                        MonoBehaviourSingleton<T> dm = manager as MonoBehaviourSingleton<T>;
                         if (dm != null)
                         {
                             dm.Initialize();
@@ -67,7 +67,7 @@ namespace TeldaLin
                         DontDestroyOnLoad(((MonoBehaviourSingleton<T>)_instance).gameObject);
                     }
                 }
-                return (T)(object)_instance;
+                return (T)_instance;
             }
         }
 
@@ -77,7 +77,7 @@ namespace TeldaLin
             get
             {
                 // Never searches or creates, so this is null until something sets the instance.
-                return (T)(object)_instance;
+                return (T)_instance;
             }
         }
 

@@ -16,7 +16,7 @@ namespace TeldaLin
                     // stores the same object.
                     _instance = CreateInstance<T>();
                 }
-                return (T)(object)_instance;
+                return (T)_instance;
             }
         }
 
@@ -24,7 +24,7 @@ namespace TeldaLin
         {
             get
             {
-                return (T)(object)_instance;
+                return (T)_instance;
             }
         }
 
