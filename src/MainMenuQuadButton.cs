@@ -30,9 +30,9 @@ namespace TeldaLin
             OnClicked = del;
             // Every call adds another listener, so calling SetDelegate twice fires the click
             // twice.
-            button.onClick.AddListener(new UnityEngine.Events.UnityAction(() => { OnClicked(this); }));
-            TextMeshProUGUI[] sceneNameLabels = GetComponentsInChildren<TextMeshProUGUI>();
-            foreach (TextMeshProUGUI tmp in sceneNameLabels)
+            button.onClick.AddListener(() => { OnClicked(this); });
+            TextMeshProUGUI[] quadNameLabels = GetComponentsInChildren<TextMeshProUGUI>();
+            foreach (TextMeshProUGUI tmp in quadNameLabels)
             {
                 tmp.text = data.name;
             }
