@@ -16,9 +16,9 @@ namespace TeldaLin
         public TMPro.TMP_InputField webRadioInputField;
 
         private string webRadioUrl = "";
-        private bool filterChanged = false;
-        private double lastFilterUpdate = 0;
-        private double filterUpdateTimeout = 1.0;
+        private bool urlChanged = false;
+        private double lastUrlUpdate = 0;
+        private double urlUpdateTimeout = 1.0;
 
         void Start()
         {
@@ -31,16 +31,16 @@ namespace TeldaLin
             webRadioInputField.text = MonoBehaviourSingleton<Configuration>.instance.config.audio.WebRadioUrl;
         }
         
-        private void updateFilterTimeout()
+        private void updateUrlTimeout()
         {
             // Debounce: the URL is applied only once no edit has come in for more than
-            // filterUpdateTimeout seconds, so typing does not reconfigure the audio on every
+            // urlUpdateTimeout seconds, so typing does not reconfigure the audio on every
             // keystroke.
-            if (filterChanged && lastFilterUpdate + filterUpdateTimeout < Time.timeAsDouble)
+            if (urlChanged && lastUrlUpdate + urlUpdateTimeout < Time.timeAsDouble)
             {
                 MonoBehaviourSingleton<Configuration>.instance.config.audio.WebRadioUrl = webRadioUrl;
                 MonoBehaviourSingleton<Configuration>.instance.UpdateAudioConfig();
-                filterChanged = false;
+                urlChanged = false;
                 Debug.Log("updateFilterTimeout");
             }
         }
@@ -49,15 +49,15 @@ namespace TeldaLin
         {
             webRadioUrl = url;
             // Every edit restarts the wait.
-            lastFilterUpdate = Time.timeAsDouble;
-            filterChanged = true;
+            lastUrlUpdate = Time.timeAsDouble;
+            urlChanged = true;
             
             Debug.Log("OnWebRadioUrlChanged");
         }
 
         void Update()
         {
-            updateFilterTimeout();
+            updateUrlTimeout();
             
             bool needsConfigUpdate = false;
 
