@@ -44,7 +44,7 @@ namespace TeldaLin
                 valid = false;
                 if (!head.read(reader))
                 {
-                    Debug.Log("ChatMessage: invalid message head");
+                    Debug.Log("EventMessage: invalid message head");
                     return valid;
                 }
 
@@ -52,7 +52,7 @@ namespace TeldaLin
                 // Bytes above Count are rejected before the cast.
                 if (command > (byte)EventType.Count)
                 {
-                    Debug.Log("ChatMessage: invalid messageType");
+                    Debug.Log("EventMessage: invalid messageType");
                     return valid;
                 }
                 eventType = (EventType)command;

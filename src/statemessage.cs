@@ -50,7 +50,7 @@ namespace TeldaLin
                 valid = false;
                 if (!head.read(reader))
                 {
-                    Debug.Log("InitServerMessage: invalid message head");
+                    Debug.Log("StateMessage: invalid message head");
                     return valid;
                 }
 
