@@ -41,7 +41,7 @@ namespace TeldaLin
                 MonoBehaviourSingleton<Configuration>.instance.config.audio.WebRadioUrl = webRadioUrl;
                 MonoBehaviourSingleton<Configuration>.instance.UpdateAudioConfig();
                 urlChanged = false;
-                Debug.Log("updateFilterTimeout");
+                Debug.Log("updateUrlTimeout");
             }
         }
 

@@ -114,7 +114,7 @@ namespace TeldaLin
 
         public void OnOnlineMultiplayerJoinRaceOk()
         {
-            Debug.Log("OnOnlineMultiplayerHostRaceOk");
+            Debug.Log("OnOnlineMultiplayerJoinRaceOk");
             quadSelectionMenu.SetActive(true);
         }
 
