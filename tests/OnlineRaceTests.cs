@@ -131,8 +131,11 @@ namespace Tests
             Assert.Contains(rows + "0/Nick: Guest\n", screen);
             Assert.Contains(rows + "0/Time: 00:30:000\n", screen);
             Assert.Contains(rows + "0/Lap3: 3.00:10:000\n", screen);
-            // Load more pressed twice before the page comes: it is listed once.
-            Until(rows + "1/Nick: Host", "click " + rows + "1/Button", "click " + rows + "1/Button");
+            // Load more pressed twice before the page comes (in one frame, so the page can't come between): it is listed once.
+            var loadMore = RaceLogic.instance.leaderBoard.loadMore.GetComponentInChildren<UnityEngine.UI.Button>();
+            loadMore.onClick.Invoke();
+            loadMore.onClick.Invoke();
+            Until(rows + "1/Nick: Host");
             Thread.Sleep(200);
             screen = Screen("wait 0.1");
             Assert.Contains(rows + "1/Time: 00:37:500\n", screen);
